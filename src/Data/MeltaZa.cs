@@ -1,0 +1,104 @@
+namespace MeltaZa.Data
+{
+    using System;
+    using System.Data.SqlClient;
+    using System.Collections;
+    
+    
+    // ProjectConfig
+    public class ProjectConfig
+    {
+        protected Hashtable Config;
+        public void Load(string configPath)
+        {
+
+        }
+        public Hashtable GetFilter(string name)
+        {
+            return null;
+        }
+        public Hashtable GetOrder(string name)
+        {
+            return null;
+        }
+        public Hashtable GetGroup(string name)
+        {
+            return null;
+        }
+    }
+}
+
+
+
+
+namespace MeltaZa.Data
+{
+    using System;
+    using System.Data.SqlClient;
+    using System.Collections;
+    
+    /// <summary>
+    /// Base order keeps the list unchanged; Applied only records that Apply was called.
+    /// </summary>
+    public class ProjectSortOrder
+    {
+        private bool _Applied = false;
+        public bool Applied { get { return _Applied; } }
+        public virtual void Apply()
+        {
+            _Applied = true;
+        }
+        public virtual void ClearApply()
+        {
+            _Applied = false;
+        }
+        public virtual ArrayList Sort(ArrayList Tasks)
+        {
+            return Tasks;
+        }
+    }
+    
+    public class DefaultSortOrder : ProjectSortOrder
+    {
+        protected string Field;
+        protected string Direction;
+        public void Apply(string field, string direction)
+        {
+            this.Field = field;
+            // Lower-cased so "DESC" also reverses; a null direction throws here.
+            this.Direction = direction.ToLower();
+            base.Apply();
+        }
+        /// <summary>
+        /// Sorts in place, ascending, and returns the same list. Empty values come first, and equal
+        /// items may change places.
+        /// </summary>
+        public override ArrayList Sort(ArrayList Tasks)
+        {
+            for (int i1 = 0, i2 = Tasks.Count; i1 < i2; i1++)
+            {
+                Hashtable t1 = (Hashtable)Tasks[i1];
+                // Carries the smallest value from the end into slot i1: 3,1,2 gives 2,1,3, then
+                // 1,2,3.
+                for (int i3 = i2 - 1 ; i3 >= i1; i3--)
+                {
+                    Hashtable t2 = (Hashtable)Tasks[i3];
+                    int compare = Utils.Comparer.CompareTo(t1[Field], t2[Field]);
+                    if (compare > 0)
+                    {
+                        Tasks[i3] = t1;
+                        Tasks[i1] = t2;
+                        t1 = t2;
+                    }
+                }
+            }
+            // Descending reverses the ascending result, so empty values end up last.
+            if (Direction == "desc")
+            {
+                Tasks.Reverse();
+            }
+            return Tasks;
+        }
+    }
+
+}
