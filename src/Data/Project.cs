@@ -34,6 +34,20 @@ namespace MeltaZa.Data
             }
         }
         public string NodesField = "children";
+        /// <summary>
+        /// Task ConstraintType values, the same numbers that ProjectOrder's switch cases give.
+        /// </summary>
+        public class CONSTRAINT_TYPES
+        {
+            public const int ASAP = 0;
+            public const int ALAP = 1;
+            public const int StartNoEarlyThanDate = 2;
+            public const int StartNoLaterThanDate = 3;
+            public const int MustStartOn = 4;
+            public const int MustFinishOn = 5;
+            public const int FinishNoEarlyThan = 6;
+            public const int FinishNoLaterThan = 7;
+        }
         private bool _ShowSummary = true;
         protected Hashtable HashedTasks = new Hashtable();
         protected Hashtable HashedIDTasks = new Hashtable();

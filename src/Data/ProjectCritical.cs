@@ -3,7 +3,6 @@ namespace MeltaZa.Data
     using System;
     using System.Collections;
     using System.IO.Compression;
-    using MeltaZa.XmlConvert;
     using MeltaZa.Utils;
 
     /// <summary>

@@ -2,7 +2,6 @@ namespace MeltaZa.Data
 {
     using System;
     using System.Collections;
-    using MeltaZa.XmlConvert;
     using MeltaZa.Utils;
 
     /// <summary>

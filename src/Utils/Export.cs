@@ -85,6 +85,16 @@ namespace MeltaZa.Utils
 			if (hs["MinutesPerDay"] == null) hs["MinutesPerDay"] = 480;
 			if (hs["MinutesPerWeek"] == null) hs["MinutesPerWeek"] = 2400;
 			if (hs["DaysPerMonth"] == null) hs["DaysPerMonth"] = 20;
+			// 日历定义
+			ArrayList cs = (ArrayList)hs["Calendars"];
+			// With no calendars, the default calendar replaces them and becomes the project
+			// calendar, UID "1", before CalendarUID is written.
+			if (cs == null || cs.Count == 0)
+			{
+				cs = GetDefaultCalendars();
+				hs["Calendars"] = cs;
+				hs["CalendarUID"] = "1";
+			}
 			StringBuilder sb = new StringBuilder();
 			sb.Append("<?xml version=\"1.0\" standalone=\"yes\"?><Project xmlns=\"http://schemas.microsoft.com/project\">");
 			sb.Append("<SaveVersion>1000</SaveVersion>");
@@ -102,16 +112,6 @@ namespace MeltaZa.Utils
 			sb.Append("<WeekStartDay>" + hs["WeekStartDay"] + "</WeekStartDay>");
 			sb.Append("<ProjectExternallyEdited>0</ProjectExternallyEdited>");
 			
-			// 日历定义
-			ArrayList cs = (ArrayList)hs["Calendars"];
-			// With no calendars, the default calendar replaces them and becomes the project
-			// calendar, UID "1".
-			if (cs == null || cs.Count == 0)
-			{
-				cs = GetDefaultCalendars();
-				hs["Calendars"] = cs;
-				hs["CalendarUID"] = "1";
-			}
 			sb.Append("<Calendars>");
 			foreach (Hashtable c in cs)
 			{
@@ -320,13 +320,13 @@ namespace MeltaZa.Utils
 				if (task["Milestone"] != null) sb.Append("<Milestone>" + task["Milestone"] + "</Milestone>");
 				if (task["Summary"] != null) sb.Append("<Summary>" + task["Summary"] + "</Summary>");
 				sb.Append("<Critical>" + task["Critical"] + "</Critical>");
-				if (task["HyperLink"] != null)
+				if (task["Hyperlink"] != null)
 				{
-					sb.Append("<HyperLink>" + ToCDATAString(task["HyperLink"]) + "</HyperLink>");
+					sb.Append("<Hyperlink>" + ToCDATAString(task["Hyperlink"]) + "</Hyperlink>");
 				}
-				if (task["HyperLinkAddress"] != null)
+				if (task["HyperlinkAddress"] != null)
 				{
-					sb.Append("<HyperLinkAddress>" + ToCDATAString(task["HyperLinkAddress"]) + "</HyperLinkAddress>");
+					sb.Append("<HyperlinkAddress>" + ToCDATAString(task["HyperlinkAddress"]) + "</HyperlinkAddress>");
 				}
 				if (task["ConstraintType"] != null) sb.Append("<ConstraintType>" + task["ConstraintType"] + "</ConstraintType>");
 				if (task["ConstraintDate"] != null) sb.Append("<ConstraintDate>" + ToDateTimeString(task["ConstraintDate"]) + "</ConstraintDate>");

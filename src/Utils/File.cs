@@ -27,6 +27,16 @@ namespace MeltaZa.Utils
             content.Close();
         }
 
+        public static bool Exists(string path)
+        {
+            return System.IO.File.Exists(path);
+        }
+
+        public static void Delete(string path)
+        {
+            System.IO.File.Delete(path);
+        }
+
         
     }
 }

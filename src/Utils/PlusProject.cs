@@ -124,7 +124,7 @@ namespace MeltaZa.Utils
             ArrayList projectTasks = dataProject["Tasks"] as ArrayList;
             // Flattens the tree back into a list, with "-1" as the root parent UID, before the
             // reverse conversions run.
-            projectTasks = MeltaZa.Utils.Tree.ToList<Hashtable>(projectTasks, "-1", "children", "UID", "ParentTaskUID");
+            projectTasks = MeltaZa.Utils.Tree.ToList(projectTasks, "-1", "children", "UID", "ParentTaskUID");
             dataProject["Tasks"] = projectTasks;
             //convert data to task
             ArrayList taskAssignments = new ArrayList();
