@@ -396,8 +396,7 @@ namespace MeltaZa.Data
 	
 	    /// <summary>
 	    /// For each node, each ancestor that is not already present is inserted right before the
-	    /// node or descendant it leads to. The lookup uses node["UID"] even though the index uses
-	    /// IdField.
+	    /// node or descendant it leads to.
 	    /// </summary>
 	    protected ArrayList FillFilters(ArrayList nodes) {
 	        Hashtable filterdMap = new Hashtable();
@@ -410,7 +409,7 @@ namespace MeltaZa.Data
 	        ArrayList fillerNodes = new ArrayList();
 	        for(int i=0, c=nodes.Count; i<c; i++) {
 	            Hashtable node = nodes[i] as Hashtable;
-	            ArrayList ancestors = GetAncestors(node["UID"].ToString());
+	            ArrayList ancestors = GetAncestors(Convert.ToString(node[IdField]));
 	            ancestors.Reverse();
 	            
 	            Hashtable before = node;

@@ -619,7 +619,7 @@ namespace MeltaZa.Data
                 dataProject.Remove("TASKMAP");
                 if (TaskCount > 1000)
                 {
-                    ParseTasks(tasks, taskmap);
+                    ParseTasks((ArrayList)dataProject["Tasks"], taskmap);
                     dataProject["TASKMAP"] = taskmap;
                 }
             }

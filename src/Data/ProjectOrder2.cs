@@ -5,7 +5,7 @@ using MeltaZa.Utils;
 namespace MeltaZa.Data
 {
 	/// <summary>
-	/// Schedules tasks held as Hashtables in DataProject["Tasks"]; SuccessorTasks and __orderTime
+	/// Schedules the project's tasks at every level, held as Hashtables; SuccessorTasks and __orderTime
 	/// are temporary keys that exist only between CreateSuccessorTasks and ClearSuccessorTasks.
 	/// </summary>
 	public class ProjectOrder2
@@ -28,7 +28,7 @@ namespace MeltaZa.Data
             // When clearLimit is true, every task loses its dates and constraint and becomes ASAP,
             // so the whole plan is rebuilt from the project start date.
             OrderNull = clearLimit;
-            ArrayList tasks = (ArrayList)DataProject["Tasks"];
+            ArrayList tasks = Project.GetTaskList();
             if (clearLimit)
             {
                 int i = 0;
@@ -138,7 +138,7 @@ namespace MeltaZa.Data
         /// </summary>
         void CreateSuccessorTasks()
         {
-            ArrayList tasks = (ArrayList)DataProject["Tasks"];
+            ArrayList tasks = Project.GetTaskList();
             if (tasks == null) return;
 
             int i = 0;
@@ -185,7 +185,7 @@ namespace MeltaZa.Data
 
         void ClearSuccessorTasks()
         {
-            ArrayList tasks = (ArrayList)DataProject["Tasks"];
+            ArrayList tasks = Project.GetTaskList();
             for (int i = 0, n = tasks.Count; i < n; i++)
             {
                 Hashtable t = (Hashtable)tasks[i];

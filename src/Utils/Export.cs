@@ -31,7 +31,8 @@ namespace MeltaZa.Utils
             // ".xls" is always appended.
             HttpContext.Current.Response.AppendHeader("Content-Disposition", "attachment;filename=" + HttpUtility.UrlEncode(FileName, System.Text.Encoding.UTF8) + ".xls");
             HttpContext.Current.Response.ContentType = "application/ms-excel"; // 设置输出文件类型为excel文件。 
-            // The GridView only serves as a container to render the table to HTML.
+            // The table holding the image is rendered itself; Mono's GridView renders only the
+            // table that it builds from bound data, not one added to its Controls.
             System.Web.UI.WebControls.GridView GridView1 = new System.Web.UI.WebControls.GridView();
             Table table = new Table();//创建表格
             GridViewRow HeadFirstRow = new GridViewRow(5, 5, DataControlRowType.Footer, DataControlRowState.Normal);
@@ -44,7 +45,7 @@ namespace MeltaZa.Utils
             table.Controls.Add(HeadFirstRow);
             StringWriter sw = new StringWriter();
             HtmlTextWriter htw = new HtmlTextWriter(sw);
-            GridView1.RenderControl(htw);
+            table.RenderControl(htw);
             HttpContext.Current.Response.Write(sw.ToString());
             HttpContext.Current.Response.End();
         }

@@ -121,6 +121,25 @@ namespace MeltaZa.Tests
             Assert.Equal(1, link["Type"]);
         }
 
+        [Fact]
+        public void ProjectOrder2SchedulesNestedTasks()
+        {
+            Project project = new Project();
+            project.Load(TestData.Project(
+                "[{UID:'s',Name:'S',children:[" +
+                "{UID:'a',Name:'A',Duration:3}," +
+                "{UID:'b',Name:'B',Duration:2,PredecessorLink:[{PredecessorUID:'a',Type:1}]}]}," +
+                "{UID:'c',Name:'C',Duration:2,PredecessorLink:[{PredecessorUID:'b',Type:1}]}]"));
+
+            new ProjectOrder2(project, project.GetData()).OrderProjectByStart(TestData.Monday, true);
+
+            Assert.Equal(TestData.Day(5), project.GetTaskByUID("a")["Start"]);
+            Assert.Equal(TestData.Day(8), project.GetTaskByUID("b")["Start"]);
+            Assert.Equal(TestData.Day(12), project.GetTaskByUID("c")["Start"]);
+            Assert.Equal(EndOf(9), project.GetTaskByUID("s")["Finish"]);
+            Assert.Null(project.GetTaskByUID("b")["SuccessorTasks"]);
+        }
+
         static ProjectCalendar Calendar(string weekDays, string exceptions)
         {
             return new ProjectCalendar((Hashtable)JSON.Decode("{UID:1,WeekDays:" + weekDays + ",Exceptions:" + exceptions + "}"));

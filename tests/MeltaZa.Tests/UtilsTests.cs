@@ -2,6 +2,8 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.IO;
+using System.Web;
+using System.Web.Hosting;
 using MeltaZa.Utils;
 using Xunit;
 
@@ -9,6 +11,49 @@ namespace MeltaZa.Tests
 {
     public class UtilsTests
     {
+        /// <summary>
+        /// Keeps the headers that the response sends.
+        /// </summary>
+        class Worker : SimpleWorkerRequest
+        {
+            public Dictionary<string, string> Headers = new Dictionary<string, string>();
+
+            public Worker(TextWriter output) : base("/", Path.GetTempPath(), "chart.aspx", "", output)
+            {
+            }
+
+            public override void SendKnownResponseHeader(int index, string value)
+            {
+                Headers[GetKnownResponseHeaderName(index)] = value;
+            }
+
+            public override void SendUnknownResponseHeader(string name, string value)
+            {
+                Headers[name] = value;
+            }
+        }
+
+        [Fact]
+        public void ToExcelSendsTheImageAsAnXlsAttachment()
+        {
+            StringWriter output = new StringWriter();
+            Worker worker = new Worker(output);
+            HttpContext.Current = new HttpContext(worker);
+            try
+            {
+                Export.ToExcel("http://localhost/chart.png", "季度 chart");
+                HttpContext.Current.Response.Flush();
+            }
+            finally
+            {
+                HttpContext.Current = null;
+            }
+
+            Assert.Equal("application/ms-excel", worker.Headers["Content-Type"].Split(';')[0]);
+            Assert.Equal("attachment;filename=%e5%ad%a3%e5%ba%a6+chart.xls", worker.Headers["Content-Disposition"]);
+            Assert.Matches("<table>\\s*<tr>\\s*<td><img src=\"http://localhost/chart.png\" /></td>", output.ToString());
+        }
+
         public class Person
         {
             public string Name;

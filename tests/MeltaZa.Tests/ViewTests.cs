@@ -101,6 +101,31 @@ namespace MeltaZa.Tests
             Assert.Equal("Ann", project.GetResourceByUID("r")["Name"]);
         }
 
+        static Hashtable Nested(int taskCount)
+        {
+            Hashtable project = (Hashtable)JSON.Decode("{Name:'P',Tasks:[{UID:'a',Name:'A',children:[{UID:'b',Name:'B',children:[{UID:'c',Name:'C'}]}]}]}");
+            project["TaskCount"] = taskCount;
+            return project;
+        }
+
+        [Fact]
+        public void EncodeTurnsTasksIntoArraysOverAThousand()
+        {
+            Hashtable encoded = (Hashtable)JSON.Decode(Project.Encode(Nested(1001)));
+
+            Hashtable map = (Hashtable)encoded["TASKMAP"];
+            ArrayList a = (ArrayList)((ArrayList)encoded["Tasks"])[0];
+            Assert.Equal("A", a[Convert.ToInt32(map["Name"])]);
+            ArrayList b = (ArrayList)((ArrayList)a[Convert.ToInt32(map["children"])])[0];
+            ArrayList c = (ArrayList)((ArrayList)b[Convert.ToInt32(map["children"])])[0];
+            Assert.Equal("C", c[Convert.ToInt32(map["Name"])]);
+            Assert.Equal("b", c[Convert.ToInt32(map["ParentTaskUID"])]);
+
+            Hashtable small = (Hashtable)JSON.Decode(Project.Encode(Nested(1000)));
+            Assert.Null(small["TASKMAP"]);
+            Assert.Equal("A", ((Hashtable)((ArrayList)small["Tasks"])[0])["Name"]);
+        }
+
         static HttpRequest Request(string config)
         {
             return new HttpRequest("", "http://localhost/gantt", "_ECCONFIG=" + HttpUtility.UrlEncode(config));
@@ -142,6 +167,23 @@ namespace MeltaZa.Tests
         static string[] Ids(ArrayList nodes)
         {
             return Array.ConvertAll(nodes.ToArray(), n => Convert.ToString(((Hashtable)n)["id"]));
+        }
+
+        [Fact]
+        public void DataTreeFiltersWithAncestorsInTreeOrder()
+        {
+            DataTree tree = List(new DataTree());
+
+            tree.CreateDataView((ArrayList)JSON.Decode("[{id:'3'},{id:'9'},{id:'5'}]"));
+
+            Assert.Equal(new[] { "1", "2", "3", "5" }, Ids(tree.GetDataView()));
+            Assert.Equal(new[] { "1", "2", "3", "5" }, Ids(tree.GetCollapsedView()));
+            Assert.Equal(new[] { "5" }, Ids(tree.GetPagedNodes(1, 3)));
+            Assert.Equal(new[] { "1", "2" }, Ids(tree.GetAncestors("3")));
+            Assert.True(tree.IsAncestor("1", "3"));
+            Assert.False(tree.IsAncestor("4", "3"));
+            Assert.Equal("2", tree.GetParentNode("3")["id"]);
+            Assert.Equal(new[] { "2", "4" }, Ids(tree.GetChildNodes("1")));
         }
 
         [Fact]
