@@ -6,24 +6,36 @@ namespace MeltaZa.Data
     
     
     // ProjectConfig
+    /// <summary>
+    /// Named view settings from a JSON file: {Filters: {name: {Field, Operator, CompareValue}},
+    /// Orders: {name: {Field, Direction}}, Groups: {name: {Field}}}.
+    /// </summary>
     public class ProjectConfig
     {
         protected Hashtable Config;
         public void Load(string configPath)
         {
-
+            Config = (Hashtable)Utils.JSON.Decode(Utils.File.Read(configPath));
         }
         public Hashtable GetFilter(string name)
         {
-            return null;
+            return GetSetting("Filters", name);
         }
         public Hashtable GetOrder(string name)
         {
-            return null;
+            return GetSetting("Orders", name);
         }
         public Hashtable GetGroup(string name)
         {
-            return null;
+            return GetSetting("Groups", name);
+        }
+        /// <summary>
+        /// Null when nothing is loaded, or the file holds no such setting.
+        /// </summary>
+        protected Hashtable GetSetting(string kind, string name)
+        {
+            Hashtable settings = Config == null ? null : Config[kind] as Hashtable;
+            return settings == null ? null : settings[name] as Hashtable;
         }
     }
 }

@@ -36,7 +36,7 @@ namespace MeltaZa.Data
         protected string Field;
 
         /// <summary>
-        /// Stores the field and marks the group applied. GroupBy does not use the field.
+        /// Stores the field and marks the group applied.
         /// </summary>
         public void Apply(string field) {
             Field = field;
@@ -44,8 +44,29 @@ namespace MeltaZa.Data
             base.Apply();
         }
 
+        /// <summary>
+        /// Gathers the tasks that share the field's value. Groups follow the order in which their
+        /// values first appear, and each keeps its tasks' order; a missing value groups as "".
+        /// </summary>
         public override ArrayList GroupBy(ArrayList Tasks) {
-            return Tasks;
+            ArrayList groups = new ArrayList();
+            Hashtable groupMap = new Hashtable();
+            foreach (Hashtable task in Tasks) {
+                object value = task[Field] == null ? "" : task[Field];
+                ArrayList group = groupMap[value] as ArrayList;
+                if (group == null) {
+                    group = new ArrayList();
+                    groupMap[value] = group;
+                    groups.Add(group);
+                }
+                group.Add(task);
+            }
+
+            ArrayList grouped = new ArrayList();
+            foreach (ArrayList group in groups) {
+                grouped.AddRange(group);
+            }
+            return grouped;
         }
     }
 }

@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using System.IO;
 using MeltaZa.Data;
 using MeltaZa.Utils;
 using Xunit;
@@ -57,6 +58,37 @@ namespace MeltaZa.Tests
             string[] names = Names(order.Sort(Tasks()));
             Assert.Equal("Plan", names[0]);
             Assert.Equal("Tidy", names[3]);
+        }
+
+        [Fact]
+        public void GroupGathersTasksByValue()
+        {
+            DefaultGroup group = new DefaultGroup();
+            group.Apply("Owner");
+
+            Assert.Equal(new[] { "Paint walls", "Paint doors", "Plan", "Tidy" }, Names(group.GroupBy(Tasks())));
+            group.Apply("Duration");
+            Assert.Equal(new[] { "Paint walls", "Tidy", "Plan", "Paint doors" }, Names(group.GroupBy(Tasks())));
+        }
+
+        [Fact]
+        public void ConfigGivesTheNamedSettings()
+        {
+            string path = Path.Combine(TestData.Folder(), "views.json");
+            MeltaZa.Utils.File.Write(path,
+                "{Filters:{long:{Field:'Duration',Operator:'>=',CompareValue:3}},Orders:{byName:{Field:'Name',Direction:'desc'}},Groups:{byOwner:{Field:'Owner'}}}");
+            ProjectConfig config = new ProjectConfig();
+            config.Load(path);
+
+            Hashtable setting = config.GetFilter("long");
+            DefaultFilter filter = new DefaultFilter();
+            filter.Apply((string)setting["Field"], (string)setting["Operator"], setting["CompareValue"]);
+            Assert.Equal(new[] { "Paint walls", "Paint doors", "Tidy" }, Names(filter.Filter(Tasks())));
+            Assert.Equal("desc", config.GetOrder("byName")["Direction"]);
+            Assert.Equal("Owner", config.GetGroup("byOwner")["Field"]);
+            Assert.Null(config.GetFilter("byName"));
+            Assert.Null(config.GetOrder("none"));
+            Assert.Null(new ProjectConfig().GetGroup("byOwner"));
         }
     }
 }
