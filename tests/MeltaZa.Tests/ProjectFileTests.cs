@@ -9,15 +9,6 @@ namespace MeltaZa.Tests
 {
     public class ProjectFileTests
     {
-        static Hashtable Find(ArrayList items, string field, object value)
-        {
-            foreach (Hashtable item in items)
-            {
-                if (Convert.ToString(item[field]) == Convert.ToString(value)) return item;
-            }
-            return null;
-        }
-
         [Fact]
         public void ImportReadsProjectXml()
         {

@@ -131,7 +131,7 @@ namespace MeltaZa.Tests
                 "{UID:'b',Name:'B',Duration:2,PredecessorLink:[{PredecessorUID:'a',Type:1}]}]}," +
                 "{UID:'c',Name:'C',Duration:2,PredecessorLink:[{PredecessorUID:'b',Type:1}]}]"));
 
-            new ProjectOrder2(project, project.GetData()).OrderProjectByStart(TestData.Monday, true);
+            new ProjectOrder2(project, project.GetData()).OrderProjectByStart(TestData.Day(5), true);
 
             Assert.Equal(TestData.Day(5), project.GetTaskByUID("a")["Start"]);
             Assert.Equal(TestData.Day(8), project.GetTaskByUID("b")["Start"]);

@@ -10,8 +10,6 @@ namespace MeltaZa.Tests
     /// </summary>
     static class TestData
     {
-        public static readonly DateTime Monday = new DateTime(2026, 1, 5);
-
         public static DateTime Day(int day)
         {
             return new DateTime(2026, 1, day);
