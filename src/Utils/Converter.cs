@@ -16,6 +16,7 @@ namespace MeltaZa.Utils
         static Type shortType = typeof(short);
         static Type floatType = typeof(float);
         static Type doubleType = typeof(double);
+        static Type decimalType = typeof(decimal);
         static Type Int16Type = typeof(Int16);
         static Type Int32Type = typeof(Int32);
         static Type Int64Type = typeof(Int64);
@@ -66,9 +67,24 @@ namespace MeltaZa.Utils
                 return Convert.ToBoolean(obj);
             }
 
-            if (cls == DoubleType || cls == doubleType || cls == floatType)
+            if (cls == DoubleType || cls == doubleType)
             {
                 return Convert.ToDouble(obj);
+            }
+
+            if (cls == floatType)
+            {
+                return Convert.ToSingle(obj);
+            }
+
+            if (cls == decimalType)
+            {
+                return Convert.ToDecimal(obj);
+            }
+
+            if (cls.IsEnum)
+            {
+                return obj is string ? Enum.Parse(cls, (string)obj) : Enum.ToObject(cls, obj);
             }
 
             if (cls == Int16Type || cls == shortType)
@@ -110,6 +126,11 @@ namespace MeltaZa.Utils
             {
                 // Arrays need an ArrayList source. Each element is converted to the element type.
                 return ToArray((ArrayList)obj, cls);
+            }
+
+            if (Nullable.GetUnderlyingType(cls) != null)
+            {
+                return ToClass(obj, Nullable.GetUnderlyingType(cls));
             }
 
             if (cls.IsGenericType)

@@ -26,7 +26,7 @@ namespace MeltaZa.Utils
         {
             HttpContext.Current.Response.Clear();
             HttpContext.Current.Response.Charset = "UTF-8";
-            HttpContext.Current.Response.ContentEncoding = Encoding.Default;
+            HttpContext.Current.Response.ContentEncoding = Encoding.UTF8;
             // The name is URL-encoded as UTF-8 so non-ASCII file names survive in the header.
             // ".xls" is always appended.
             HttpContext.Current.Response.AppendHeader("Content-Disposition", "attachment;filename=" + HttpUtility.UrlEncode(FileName, System.Text.Encoding.UTF8) + ".xls");
@@ -215,7 +215,7 @@ namespace MeltaZa.Utils
 				{
 					sb.Append("<ExtendedAttribute>");
                     sb.Append("<FieldID>" + extendedAttribute["FieldID"] + "</FieldID>");
-					sb.Append("<FieldName>" + extendedAttribute["FieldName"] + "</FieldName>");
+					sb.Append("<FieldName>" + ToCDATAString(extendedAttribute["FieldName"]) + "</FieldName>");
 					if (extendedAttribute["Ltuid"] != null) sb.Append("<Ltuid>" + extendedAttribute["Ltuid"] + "</Ltuid>");
 					sb.Append("</ExtendedAttribute>");
 				}
@@ -257,7 +257,7 @@ namespace MeltaZa.Utils
 							sb.Append("<FieldGUID>" + value["FieldGUID"] + "</FieldGUID>");
 							sb.Append("<ParentValueID>" + value["ParentValueID"] + "</ParentValueID>");
 							sb.Append("<Type>" + value["Type"] + "</Type>");
-							sb.Append("<Value>" + value["Value"] + "</Value>");
+							sb.Append("<Value>" + ToCDATAString(value["Value"]) + "</Value>");
 							sb.Append("</Value>");
 						}
 						sb.Append("</Values>");
@@ -372,7 +372,7 @@ namespace MeltaZa.Utils
 					{
 						sb.Append("<ExtendedAttribute>");
 						sb.Append("<FieldID>" + taskAttribute["FieldID"] + "</FieldID>");
-						sb.Append("<Value>" + taskAttribute["Value"] + "</Value>");
+						sb.Append("<Value>" + ToCDATAString(taskAttribute["Value"]) + "</Value>");
 						if (taskAttribute["ValueGUID"] != null) sb.Append("<ValueGUID>" + taskAttribute["ValueGUID"] + "</ValueGUID>");
 						sb.Append("</ExtendedAttribute>");
 					}
@@ -405,8 +405,8 @@ namespace MeltaZa.Utils
 			
 			// 资源ID管理
 			Hashtable rid = new Hashtable();
-			// Resources are renumbered 1..n in list order; rid maps the original UID to the new
-			// one.
+			// Resources are renumbered 1..n in list order; rid maps the original UID, as a string,
+			// to the new one.
 			int ridindex = 1; // 从 1 开始编号
 			ArrayList resources = (ArrayList)hs["Resources"];
 			if (resources == null) resources = new ArrayList();
@@ -414,7 +414,7 @@ namespace MeltaZa.Utils
 			foreach (Hashtable resource in resources)
 			{
 					int nowrid = ridindex++;
-					rid[resource["UID"]] = nowrid;
+					rid[resource["UID"].ToString()] = nowrid;
 					sb.Append("<Resource>");
 					sb.Append("<UID>" + nowrid + "</UID>");
 					sb.Append("<Type>" + resource["Type"] + "</Type>");

@@ -12,19 +12,19 @@ namespace MeltaZa.Utils
         { 
             // Uses the system's default ANSI code page, not UTF-8. Files must be written with the
             // same encoding.
-            System.IO.StreamReader reader = new System.IO.StreamReader(path, Encoding.Default);
-            string text = reader.ReadToEnd();
-            reader.Close();
-
-            return text;
+            using (System.IO.StreamReader reader = new System.IO.StreamReader(path, Encoding.Default))
+            {
+                return reader.ReadToEnd();
+            }
         }
 
         public static void Write(string path, string text)
         {
             // The file is overwritten (append false) in the default code page.
-            System.IO.StreamWriter content = new System.IO.StreamWriter(path, false, Encoding.Default);
-            content.Write(text);
-            content.Close();
+            using (System.IO.StreamWriter content = new System.IO.StreamWriter(path, false, Encoding.Default))
+            {
+                content.Write(text);
+            }
         }
 
         public static bool Exists(string path)

@@ -534,7 +534,7 @@ namespace MeltaZa.Utils {
 							item.Add("ResourceUID", asChildNode.InnerText);
 							break;
 						case "Units":
-							item.Add("Units", StringUtil.ToInt(asChildNode.InnerText));
+							item.Add("Units", Convert.ToDouble(asChildNode.InnerText));
 							break;
 					}
 				}
@@ -563,7 +563,7 @@ namespace MeltaZa.Utils {
 							item.Add("Type", toInt(resChildNode.InnerText));
 							break;
 						case "MaxUnits":
-							item.Add("MaxUnits", StringUtil.ToInt(resChildNode.InnerText));
+							item.Add("MaxUnits", Convert.ToDouble(resChildNode.InnerText));
 							break;
 					}
 				}

@@ -34,13 +34,16 @@ namespace MeltaZa.Utils
         public static object Decode(string json)
         {
             // An empty input decodes to an empty string, not null. If the JSON itself is a quoted
-            // string, it is parsed a second time.
+            // string, it is parsed a second time, and kept as it is when it holds no JSON.
             if (string.IsNullOrEmpty(json)) return "";
 
             Object o = JsonConvert.DeserializeObject(json);
 
-            if (o.GetType() == typeof(string) || o.GetType() == typeof(String)) {
-                o = JsonConvert.DeserializeObject(o.ToString());
+            if (o != null && (o.GetType() == typeof(string) || o.GetType() == typeof(String))) {
+                try {
+                    o = JsonConvert.DeserializeObject(o.ToString());
+                } catch (JsonReaderException) {
+                }
             }
 
             Object jsonObject = toObject(o);

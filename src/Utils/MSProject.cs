@@ -13,18 +13,24 @@ namespace MeltaZa.Utils
         /// <returns>Hashtable</returns>
         public static Hashtable Read(string fileName)
         {
-            // The ".mpp" test looks anywhere in the lower-cased name, not only at the extension.
-            bool isMppFile = !(fileName.ToLower().IndexOf(".mpp") == -1);
+            // Only the extension decides, in any case, so a folder named "x.mpp" does not count.
+            bool isMppFile = System.IO.Path.GetExtension(fileName).ToLower() == ".mpp";
             Hashtable Datas = null;
             if (!isMppFile) { Datas = Import.ImportFile(fileName); } //如果是非.mpp文件，直接加载
             else
             {
                 MppHandle handle = new MppHandle();
-                // MPP input is converted to a temporary XML file, imported, then deleted; an
-                // exception during import leaves that file behind.
+                // MPP input is converted to a temporary XML file, imported, then deleted, even when
+                // the import fails.
                 string xmlFile = handle.ConvertMPPtoXML(fileName);
-                Datas = Import.ImportFile(xmlFile);
-                File.Delete(xmlFile);
+                try
+                {
+                    Datas = Import.ImportFile(xmlFile);
+                }
+                finally
+                {
+                    File.Delete(xmlFile);
+                }
             }
             return Datas;
         }
@@ -33,7 +39,7 @@ namespace MeltaZa.Utils
         /// </summary>
         public static void Write(string fileName, Hashtable dataProject)
         {
-            bool isMppFile = !(fileName.ToLower().IndexOf(".mpp") == -1);
+            bool isMppFile = System.IO.Path.GetExtension(fileName).ToLower() == ".mpp";
             if (!isMppFile) { Export.ToXMLFile(fileName, dataProject); } //如果是非.mpp文件，直接序列化
             else
             {
@@ -44,8 +50,14 @@ namespace MeltaZa.Utils
                 Export.ToXMLFile(_converfile, dataProject);//先序列化
                 //将xml转换成mpp文档
                 MppHandle handle = new MppHandle();
-                handle.ConvertXMLtoMPP(fileName, _converfile);
-                File.Delete(_converfile);
+                try
+                {
+                    handle.ConvertXMLtoMPP(fileName, _converfile);
+                }
+                finally
+                {
+                    File.Delete(_converfile);
+                }
             }
         }
     }

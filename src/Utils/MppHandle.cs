@@ -7,8 +7,9 @@ namespace MeltaZa.Utils
     using System.IO;
 
     /// <summary>
-    /// Wraps one hidden MS Project automation instance created at construction; MppOpen, Close and
-    /// Dispose move it through the Closed and Opened states.
+    /// Wraps one hidden MS Project automation instance created at construction, and again by
+    /// MppOpen after Close quit it; MppOpen, Close and Dispose move it through the Closed and
+    /// Opened states.
     /// </summary>
     internal class MppHandle
     {
@@ -38,9 +39,15 @@ namespace MeltaZa.Utils
         public void MppOpen()
         {
             // A new blank project is created only while the state is Closed, so calling this twice
-            // without Close keeps the first project active.
+            // without Close keeps the first project active. After Close, a new application is
+            // started, since Close quit the previous one.
             if (_mppAppState == MppApplicationState.Closed)
             {
+                if (_mppApp == null)
+                {
+                    _mppApp = new ApplicationClass();
+                    _mppApp.Visible = false;
+                }
                 _mppApp.FileNew(Type.Missing, Type.Missing, false, false);
                 _mppAppState = MppApplicationState.Opened;
             }
@@ -85,6 +92,8 @@ namespace MeltaZa.Utils
                 {
                     foreach (Microsoft.Office.Interop.MSProject.Task t in proj.Tasks)
                     {
+                        // Blank task rows come through as null.
+                        if (t == null) continue;
                         Wbs wbs = new Wbs();
                         string fillString = "";
 
@@ -143,15 +152,14 @@ namespace MeltaZa.Utils
             }
             catch (Exception e)
             {
-                // The partial list is discarded and the exception rethrown, so callers never
-                // receive a half-read result. Rethrowing with "throw e" resets the stack trace to
-                // this method.
+                // The partial list is discarded, the application closed and the exception
+                // rethrown, so callers never receive a half-read result. Rethrowing with "throw e"
+                // resets the stack trace to this method.
                 wbss = new List<Wbs>();
+                this.Close();
                 throw e;
             }
 
-            // Close runs only on success; after an exception the application is left open and the
-            // state stays Opened.
             this.Close();
             return wbss;
         }
@@ -205,15 +213,15 @@ namespace MeltaZa.Utils
                 t.OutlineLevel = 2;
                 t.SetField(PjField.pjTaskResourceNames, "samuel");
 
-                // The file name is taken from the current time in 12-hour format, so two calls in
-                // the same second, or twelve hours apart at the same clock time, write to the same
-                // path.
-                temp = string.Format(@"c:\{0}.mpp", System.DateTime.Now.ToString("yyyyMMddhhmmss"));
+                // The file name is taken from the current time in 24-hour format, so two calls in
+                // the same second write to the same path.
+                temp = string.Format(@"c:\{0}.mpp", System.DateTime.Now.ToString("yyyyMMddHHmmss"));
                 this.SaveFile(temp);
             }
             catch (Exception e)
             {
                 temp = string.Empty;
+                this.Close();
                 throw e;
             }
             return temp;
@@ -248,6 +256,7 @@ namespace MeltaZa.Utils
             }
             catch (Exception e)
             {
+                this.Close();
                 throw e;
             }
             return mppFile;
@@ -293,10 +302,18 @@ namespace MeltaZa.Utils
             }
             finally
             {
-                // If the ApplicationClass constructor throws, appClass is still null here and
-                // these calls raise a NullReferenceException that replaces the original error.
-                appClass.FileClose(PjSaveType.pjDoNotSave, false);
-                appClass.Quit(PjSaveType.pjDoNotSave);
+                // If the ApplicationClass constructor threw, there is nothing to close. A failed
+                // FileClose, as after a failed FileOpen, must not hide the original error or skip
+                // Quit.
+                if (appClass != null)
+                {
+                    try
+                    {
+                        appClass.FileClose(PjSaveType.pjDoNotSave, false);
+                    }
+                    catch { }
+                    appClass.Quit(PjSaveType.pjDoNotSave);
+                }
 
                 try
                 {
@@ -335,10 +352,12 @@ namespace MeltaZa.Utils
         {
             if (_mppApp != null)
             {
-                // Closes the document and quits without saving. The COM object itself is released
-                // only by Dispose.
+                // Closes the document, quits without saving and releases the application, so
+                // MppOpen starts a new one.
                 _mppApp.DocClose();
                 _mppApp.Quit(PjSaveType.pjDoNotSave);
+                ReleaseObj(_mppApp);
+                _mppApp = null;
                 _mppAppState = MppApplicationState.Closed;
             }
         }

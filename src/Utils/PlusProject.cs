@@ -81,14 +81,14 @@ namespace MeltaZa.Utils
             foreach (Hashtable resource in resources)
             {
                 resourceInfo[resource["UID"].ToString()] = resource;
-                // Units are scaled by 100 here and divided by 100 in Write; the integer conversion
-                // drops any fraction before scaling.
-                resource["MaxUnits"] = Convert.ToInt32(resource["MaxUnits"]) * 100;
+                // Units are scaled by 100 here, to whole percents, and divided by 100 in Write, so
+                // 0.5 gives 50.
+                resource["MaxUnits"] = Convert.ToInt32(Convert.ToDouble(resource["MaxUnits"]) * 100);
             }
             ArrayList Assignments = data["Assignments"] as ArrayList;
             foreach (Hashtable assignment in Assignments)
             {
-                assignment["Units"] = Convert.ToInt32(assignment["Units"]) * 100;
+                assignment["Units"] = Convert.ToInt32(Convert.ToDouble(assignment["Units"]) * 100);
                 string taskUID = assignment["TaskUID"].ToString();
                 string resourceUID = assignment["ResourceUID"].ToString();
                 // Assignments whose resource or task UID is not found are skipped, not attached
@@ -128,12 +128,12 @@ namespace MeltaZa.Utils
             dataProject["Tasks"] = projectTasks;
             //convert data to task
             ArrayList taskAssignments = new ArrayList();
+            int minutesPerDay = dataProject["MinutesPerDay"] != null ? Convert.ToInt32(dataProject["MinutesPerDay"]) : 480;
             foreach (Hashtable task in projectTasks)
             {
                 int durationDays = Convert.ToInt32(task["Duration"]);
-                // Multiplies by 8 regardless of the MinutesPerDay read on import, so a project
-                // with a different day length does not round trip.
-                task["Duration"] = durationDays * 8;
+                // Days go back to hours with the same hours per day that Read divided by.
+                task["Duration"] = durationDays * (minutesPerDay / 60);
                 ArrayList predecessorLink = task["PredecessorLink"] as ArrayList;
                 if (predecessorLink != null)
                 {
@@ -155,16 +155,15 @@ namespace MeltaZa.Utils
             {
                 foreach (Hashtable resource in projectResources)
                 {
-                    resource["MaxUnits"] = Convert.ToInt32(resource["MaxUnits"]) / 100;
+                    resource["MaxUnits"] = Convert.ToDouble(resource["MaxUnits"]) / 100;
                 }
             }
             if (taskAssignments != null)
             {
                 foreach (Hashtable assignment in taskAssignments)
                 {
-                    // Units are divided by 100 with integer division, so fractional percentages
-                    // are lost.
-                    assignment["Units"] = Convert.ToInt32(assignment["Units"]) / 100;
+                    // Percents go back to units, so 50 gives 0.5.
+                    assignment["Units"] = Convert.ToDouble(assignment["Units"]) / 100;
                 }
             }
             //save file

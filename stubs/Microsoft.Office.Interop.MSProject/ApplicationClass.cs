@@ -1,6 +1,7 @@
 // Stand-in for Microsoft Project's automation interface: Microsoft Project, a host program
 // driven through COM, can't run here. It keeps each open project as a Project XML document, and
 // its own .mpp file is that document.
+using System;
 using System.Collections.Generic;
 
 namespace Microsoft.Office.Interop.MSProject
@@ -12,11 +13,13 @@ namespace Microsoft.Office.Interop.MSProject
     public enum PjField { pjTaskName, pjTaskResourceNames }
 
     /// <summary>
-    /// The application: a list of open projects, the last one opened being the active one.
+    /// The application: a list of open projects, the last one opened being the active one. Once
+    /// it has quit, it opens nothing more, as the real application's process has ended.
     /// </summary>
     public class ApplicationClass
     {
         private List<Project> _projects = new List<Project>();
+        private bool _quit;
 
         public bool Visible { get; set; }
 
@@ -32,12 +35,14 @@ namespace Microsoft.Office.Interop.MSProject
 
         public bool FileNew(params object[] options)
         {
+            if (_quit) throw new InvalidOperationException("The application has quit.");
             _projects.Add(new Project(null));
             return true;
         }
 
         public bool FileOpen(object name, params object[] options)
         {
+            if (_quit) throw new InvalidOperationException("The application has quit.");
             _projects.Add(new Project(name.ToString()));
             return true;
         }
@@ -65,6 +70,7 @@ namespace Microsoft.Office.Interop.MSProject
         public void Quit(object save)
         {
             _projects.Clear();
+            _quit = true;
         }
     }
 }

@@ -62,9 +62,10 @@ namespace MeltaZa.Tests
             Hashtable project = TestData.Project(
                 "[{UID:'10',Name:'A & B',OutlineNumber:'1',OutlineLevel:1,Duration:16,Start:'2026-01-05T00:00:00',Finish:'2026-01-06T00:00:00'," +
                 "Hyperlink:'Spec',HyperlinkAddress:'http://localhost/spec?a=1&b=2'," +
-                "Assignments:[{ResourceUID:'r',Units:1}]}," +
+                "Assignments:[{ResourceUID:1,Units:1}],ExtendedAttribute:[{FieldID:188743731,Value:'<b> & c'}]}," +
                 "{UID:'20',Name:'C',OutlineNumber:'2',OutlineLevel:1,Duration:8,PredecessorLink:[{PredecessorUID:'10',Type:1,LinkLag:0,LagFormat:7},{PredecessorUID:'99',Type:1}]}]");
-            project["Resources"] = JSON.Decode("[{UID:'r',Name:'Ann',Type:1}]");
+            project["Resources"] = JSON.Decode("[{UID:7,Name:'Bo',Type:1},{UID:1,Name:'Ann',Type:1}]");
+            project["ExtendedAttributes"] = JSON.Decode("[{FieldID:188743731,FieldName:'R&D'}]");
             string path = Path.Combine(TestData.Folder(), "out.xml");
 
             MSProject.Write(path, project);
@@ -84,7 +85,10 @@ namespace MeltaZa.Tests
             Assert.Equal("1", link["PredecessorUID"]);
             Hashtable assignment = (Hashtable)Assert.Single((ArrayList)back["Assignments"]);
             Assert.Equal("1", assignment["TaskUID"]);
-            Assert.Equal("1", assignment["ResourceUID"]);
+            // Ann, second in the list, is renumbered 2.
+            Assert.Equal("2", assignment["ResourceUID"]);
+            Assert.Equal("<b> & c", ((Hashtable)((ArrayList)((Hashtable)tasks[0])["ExtendedAttribute"])[0])["Value"]);
+            Assert.Equal("R&D", ((Hashtable)((ArrayList)back["ExtendedAttributes"])[0])["FieldName"]);
             // The task without assignments gets one to resource -65535, which Import drops.
             Assert.Matches("<TaskUID>2</TaskUID><ResourceUID>-65535</ResourceUID>", xml);
         }
@@ -116,7 +120,10 @@ namespace MeltaZa.Tests
             string mpp = Path.Combine(folder, "plan.mpp");
             MSProject.Write(mpp, MSProject.Read(TestData.WriteFile(folder, "plan.xml", TestData.ProjectXml)));
 
-            var rows = new MppHandle().ReadMPP(mpp);
+            MppHandle handle = new MppHandle();
+            Assert.Equal(4, handle.ReadMPP(mpp).Count);
+            // A second read on the same handle starts the application again.
+            var rows = handle.ReadMPP(mpp);
 
             Assert.Equal(4, rows.Count);
             Wbs build = rows[3];
@@ -131,6 +138,9 @@ namespace MeltaZa.Tests
             Assert.Equal("Ann", rows[1].ResourceNames);
             Assert.Null(rows[1].PredecessorTasks);
             Assert.Empty(new MppHandle().ReadMPP(Path.Combine(folder, "missing.mpp")));
+            // A file that can't be read still closes the application.
+            Assert.ThrowsAny<Exception>(() => handle.ReadMPP(TestData.WriteFile(folder, "bad.mpp", "not a project")));
+            Assert.Equal(MppApplicationState.Closed, handle.MppAppState);
         }
 
         [Fact]
@@ -221,6 +231,17 @@ namespace MeltaZa.Tests
             Assert.Equal(4, draw["Duration"]);
             Assert.Equal(TestData.Day(9), draw["Start"]);
             Assert.Equal(1, ((Hashtable)((ArrayList)draw["PredecessorLink"])[0])["LinkLag"]);
+
+            // With a 10-hour day and half-time units, Specify's 24 hours are 2 days, saved as 20
+            // hours.
+            string halfTime = TestData.ProjectXml.Replace("<MinutesPerDay>480", "<MinutesPerDay>600")
+                .Replace("<Units>1</Units>", "<Units>0.5</Units>").Replace("<MaxUnits>1.00", "<MaxUnits>0.50");
+            Hashtable half = PlusProject.Read(TestData.WriteFile(folder, "half.xml", halfTime));
+            Hashtable specify = (Hashtable)((ArrayList)((Hashtable)((ArrayList)half["Tasks"])[0])["children"])[0];
+            Assert.Equal(50, ((Hashtable)Assert.Single((ArrayList)specify["Assignments"]))["Units"]);
+            Assert.Equal(50, ((Hashtable)((ArrayList)half["Resources"])[0])["MaxUnits"]);
+            PlusProject.Write(Path.Combine(folder, "half-saved.xml"), half);
+            Assert.Equal(20, ((Hashtable)((ArrayList)MSProject.Read(Path.Combine(folder, "half-saved.xml"))["Tasks"])[1])["Duration"]);
         }
     }
 }

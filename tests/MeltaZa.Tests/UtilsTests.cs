@@ -63,13 +63,18 @@ namespace MeltaZa.Tests
             public int Age { get; set; }
             public List<string> Tags { get; set; }
             public Dictionary<string, double> Rates { get; set; }
+            public float Height;
+            public decimal Pay;
+            public DayOfWeek Rest;
+            public int? Rank;
         }
 
         [Fact]
         public void JsonRoundTripsDatesAndFillsTypedObjects()
         {
             Hashtable data = (Hashtable)JSON.Decode(
-                "{Name:'Ann',Age:30,Born:'2000-01-02T03:04:05',Time:'3:30',Scores:[1,2],Tags:['x','y'],Rates:{a:1.5},Friend:{Name:'Bo',Age:'7'}}");
+                "{Name:'Ann',Age:30,Born:'2000-01-02T03:04:05',Time:'3:30',Scores:[1,2],Tags:['x','y'],Rates:{a:1.5},Friend:{Name:'Bo',Age:'7'}," +
+                "Height:1.5,Pay:2.5,Rest:'Sunday',Rank:4}");
 
             Assert.Equal(new DateTime(2000, 1, 2, 3, 4, 5), data["Born"]);
             Assert.Equal("3:30", data["Time"]);
@@ -84,6 +89,11 @@ namespace MeltaZa.Tests
             Assert.Equal(new[] { "x", "y" }, person.Tags);
             Assert.Equal(1.5, person.Rates["a"]);
             Assert.Equal(7, person.Friend.Age);
+            Assert.Equal(1.5f, person.Height);
+            Assert.Equal(2.5m, person.Pay);
+            Assert.Equal(DayOfWeek.Sunday, person.Rest);
+            Assert.Equal(4, person.Rank);
+            Assert.Equal(DayOfWeek.Monday, ((Person)Converter.ToClass(JSON.Decode("{Rest:1}"), typeof(Person))).Rest);
 
             Person typed = (Person)JSON.Decode("{\"Name\":\"Cy\",\"Scores\":[3]}", typeof(Person));
             Assert.Equal(new[] { 3 }, typed.Scores);
@@ -96,6 +106,8 @@ namespace MeltaZa.Tests
             Assert.Equal("", JSON.Encode(null));
             Assert.Equal("raw", JSON.Encode("raw"));
             Assert.Equal(2L, ((Hashtable)JSON.Decode("\"{a:2}\""))["a"]);
+            Assert.Equal("hello", JSON.Decode("\"hello\""));
+            Assert.Null(JSON.Decode("null"));
             Assert.Null(Converter.ToClass("", typeof(Person)));
         }
 
