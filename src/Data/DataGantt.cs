@@ -195,7 +195,7 @@ namespace MeltaZa.Data
                 for (; i < len; i++)
                 {
                     Hashtable node = (Hashtable)ViewTasks[i];
-                    mapTable[node["UID"]] = node;
+                    mapTable[node["UID"].ToString()] = node;
                 }
 
 

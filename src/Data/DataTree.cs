@@ -339,6 +339,8 @@ namespace MeltaZa.Data
 	            Hashtable node = (Hashtable)treeList[i];
 	            string nodeUID = Convert.ToString(node[IdField]);
 	            int nodeLevel = Convert.ToInt32(node["_Level"]);
+	            // A node hidden by this view must not keep the row of an earlier one.
+	            node.Remove("_ViewIndex");
 	
 	            if (expandedAll) {
 	                // 默认先展开

@@ -87,6 +87,8 @@ namespace MeltaZa.Data
         /// </summary>
         public override ArrayList Sort(ArrayList Tasks)
         {
+            // Until Apply, or after ClearApply, the list is left as it is.
+            if (!Applied) return base.Sort(Tasks);
             for (int i1 = 0, i2 = Tasks.Count; i1 < i2; i1++)
             {
                 Hashtable t1 = (Hashtable)Tasks[i1];

@@ -6,12 +6,8 @@ namespace MeltaZa.Data
 {
     public class PercentComplete
     {
-        /// <summary>
-        /// Project and DataProject are static, so every instance shares the most recently
-        /// constructed project.
-        /// </summary>
-        private static Project Project;
-        private static Hashtable DataProject;
+        private Project Project;
+        private Hashtable DataProject;
         public PercentComplete(Project project, Hashtable dataProject)
         {
             Project = project;
@@ -21,7 +17,8 @@ namespace MeltaZa.Data
         /// <summary>
         /// Sets each ancestor's percentage to the duration-weighted average of all its leaf
         /// descendants, walking up to just below the root; e.g. leaves of 2 and 6 at 100% and 0%
-        /// give 25. A total duration of 0 yields NaN, which Convert.ToInt32 rejects.
+        /// give 25. When the leaves' durations add up to 0, as for milestones, their plain average
+        /// is taken.
         /// </summary>
         public void SyncParentComplete(Hashtable task)
         {
@@ -33,6 +30,7 @@ namespace MeltaZa.Data
                 ArrayList childrenAll = GetChildrenAll(parent);
                 double totalWork = 0;
                 double totalComplete = 0;
+                double totalPercent = 0;
                 for (int i = 0, k = childrenAll.Count; i < k; i++)
                 {
                     Hashtable childTask = (Hashtable)childrenAll[i];
@@ -40,8 +38,9 @@ namespace MeltaZa.Data
                     double percentComplete = Convert.ToDouble(childTask["PercentComplete"]);
                     totalWork += work;
                     totalComplete += work * percentComplete / 100;
+                    totalPercent += percentComplete;
                 }
-                parent["PercentComplete"] = Convert.ToInt32((totalComplete / totalWork) * 100);
+                parent["PercentComplete"] = totalWork == 0 ? Convert.ToInt32(totalPercent / childrenAll.Count) : Convert.ToInt32((totalComplete / totalWork) * 100);
                 SyncParentComplete(parent);
             }
         }
@@ -68,7 +67,7 @@ namespace MeltaZa.Data
             totalComplete = totalWork * Convert.ToInt32(task["PercentComplete"]) / 100;
             // At exactly 100% every leaf is forced to 100, including zero-duration ones the fill
             // would leave at 0.
-            bool is100 = totalWork == totalComplete;
+            bool is100 = Convert.ToInt32(task["PercentComplete"]) == 100;
             i = 0;
             k = childrenAll.Count;
             for (; i < k; i++)

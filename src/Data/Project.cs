@@ -41,10 +41,10 @@ namespace MeltaZa.Data
         {
             public const int ASAP = 0;
             public const int ALAP = 1;
-            public const int StartNoEarlyThanDate = 2;
-            public const int StartNoLaterThanDate = 3;
-            public const int MustStartOn = 4;
-            public const int MustFinishOn = 5;
+            public const int MustStartOn = 2;
+            public const int MustFinishOn = 3;
+            public const int StartNoEarlyThanDate = 4;
+            public const int StartNoLaterThanDate = 5;
             public const int FinishNoEarlyThan = 6;
             public const int FinishNoLaterThan = 7;
         }

@@ -80,18 +80,17 @@ namespace MeltaZa.Data
                     </WorkingTimes>
                 </Exception>
                 */
-                if (dayWorking == 1) {
-                    Hashtable timePeriod = day["TimePeriod"] as Hashtable;
-                    if (timePeriod == null || timePeriod["FromDate"] == null || timePeriod["ToDate"] == null) {
-                        throw new Exception("例外日期数据错误");
-                    }
-
-                    DateTime fromDate = Convert.ToDateTime(timePeriod["FromDate"]);
-                    DateTime toDate = Convert.ToDateTime(timePeriod["ToDate"]);
-
-                    timePeriod["FromDate"] = new DateTime(fromDate.Year, fromDate.Month, fromDate.Day);
-                    timePeriod["ToDate"] = new DateTime(toDate.Year, toDate.Month, toDate.Day, 23,23,59);
+                // Working and non-working exceptions alike need a period, widened to whole days.
+                Hashtable timePeriod = day["TimePeriod"] as Hashtable;
+                if (timePeriod == null || timePeriod["FromDate"] == null || timePeriod["ToDate"] == null) {
+                    throw new Exception("例外日期数据错误");
                 }
+
+                DateTime fromDate = Convert.ToDateTime(timePeriod["FromDate"]);
+                DateTime toDate = Convert.ToDateTime(timePeriod["ToDate"]);
+
+                timePeriod["FromDate"] = new DateTime(fromDate.Year, fromDate.Month, fromDate.Day);
+                timePeriod["ToDate"] = new DateTime(toDate.Year, toDate.Month, toDate.Day, 23,23,59);
             }
         }
 

@@ -61,6 +61,8 @@ namespace MeltaZa.Data
 
         public override ArrayList Filter(ArrayList Tasks)
         {
+            // Until Apply, or after ClearApply, every task is kept.
+            if (!Applied) return base.Filter(Tasks);
             ArrayList filtered = new ArrayList();
             foreach (Hashtable task in Tasks)
             {

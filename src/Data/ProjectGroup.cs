@@ -49,6 +49,8 @@ namespace MeltaZa.Data
         /// values first appear, and each keeps its tasks' order; a missing value groups as "".
         /// </summary>
         public override ArrayList GroupBy(ArrayList Tasks) {
+            // Until Apply, or after ClearApply, the list is left as it is.
+            if (!Applied) return base.GroupBy(Tasks);
             ArrayList groups = new ArrayList();
             Hashtable groupMap = new Hashtable();
             foreach (Hashtable task in Tasks) {

@@ -81,25 +81,29 @@ namespace MeltaZa.Data
 
             //取得项目任务连接信息...
             CreateSuccessorTasks();
-            
-            //根据任务的前置任务计算其起始日期
-            for (int i = 0, count = TaskList.Count; i < count; i++)
+            try
             {
-                Hashtable task = (Hashtable)TaskList[i];
-                // Only top-level tasks start the pass. Their children and successors are reached
-                // recursively through SyncChildrenTasksByStart and SyncSuccessorTasks.
-                if (task["OutlineLevel"].ToString() == "1")
+                //根据任务的前置任务计算其起始日期
+                for (int i = 0, count = TaskList.Count; i < count; i++)
                 {
-                    OrderTaskByStart(task);
+                    Hashtable task = (Hashtable)TaskList[i];
+                    // Only top-level tasks start the pass. Their children and successors are reached
+                    // recursively through SyncChildrenTasksByStart and SyncSuccessorTasks.
+                    if (task["OutlineLevel"].ToString() == "1")
+                    {
+                        OrderTaskByStart(task);
+                    }
                 }
+                // Summaries are rolled up only after every branch has been scheduled, so their range
+                // covers the final child dates.
+                SyncSummarys();
             }
-            // Summaries are rolled up only after every branch has been scheduled, so their range
-            // covers the final child dates.
-            SyncSummarys();
-
-            // Removes the temporary successor lists and __orderTime marks so they are not left in
-            // the task data.
-            ClearSuccessorTasks();
+            finally
+            {
+                // Removes the temporary successor lists and __orderTime marks so they are not left
+                // in the task data, even when ordering fails.
+                ClearSuccessorTasks();
+            }
             TimeSpan ts = DateTime.Now - start;
 
         }
@@ -123,68 +127,78 @@ namespace MeltaZa.Data
         public void OrderTaskByStart(Hashtable task, DateTime StartDate)
         {
             // Remembers whether this call owns the successor-list setup. Only the outermost call
-            // (flag false) rolls up and clears at the end. Nested calls leave the lists in place.
+            // (flag false) rolls up at the end, and clears the lists however it ends, even by an
+            // early return or an exception. Nested calls leave the lists in place.
             bool flag = IsSuccessorTasksCreated;
-            if (!IsSuccessorTasksCreated)
+            try
             {
-                CreateSuccessorTasks();
-                SyncSummarys();
-            }
-
-            // Non-summary tasks that were never scheduled stay untouched unless OrderNull is set.
-            // Summary tasks always pass, so their children get visited.
-            if (task["Summary"].ToString() != "1" && task["Start"] == null && !OrderNull)
-            {
-                return;
-            }
-
-            //起始排序日期
-            DateTime proposedDate = CloneDate(StartDate);
-
-            //排序初始化
-            if (task["Summary"].ToString() != "1")
-            {
-                ArrayList PredecessorLink = (ArrayList)task["PredecessorLink"];
-                if (PredecessorLink != null && PredecessorLink.Count > 0)
+                if (!IsSuccessorTasksCreated)
                 {
-                    // MinValue means no usable predecessor yet (one is still unscheduled), so the
-                    // task keeps the passed-in start.
-                    DateTime PredecessorDate = GetLastStartDateByPredecessorLink(task);
-                    if (PredecessorDate != DateTime.MinValue)
-                    {
-                        proposedDate = PredecessorDate;
-                    }
+                    CreateSuccessorTasks();
+                    SyncSummarys();
                 }
 
-                // The start is snapped forward to a working day. Finish is Duration working days
-                // from that start.
-                task["Start"] = Project.Calendar.GetWorkingDate(proposedDate, true);
-                task["Finish"] = Project.Calendar.GetFinish((DateTime)task["Start"], Convert.ToInt32(task["Duration"]));
+                // Non-summary tasks that were never scheduled stay untouched unless OrderNull is set.
+                // Summary tasks always pass, so their children get visited.
+                if (task["Summary"].ToString() != "1" && task["Start"] == null && !OrderNull)
+                {
+                    return;
+                }
+
+                //起始排序日期
+                DateTime proposedDate = CloneDate(StartDate);
+
+                //排序初始化
+                if (task["Summary"].ToString() != "1")
+                {
+                    ArrayList PredecessorLink = (ArrayList)task["PredecessorLink"];
+                    if (PredecessorLink != null && PredecessorLink.Count > 0)
+                    {
+                        // MinValue means no usable predecessor yet (one is still unscheduled), so the
+                        // task keeps the passed-in start.
+                        DateTime PredecessorDate = GetLastStartDateByPredecessorLink(task);
+                        if (PredecessorDate != DateTime.MinValue)
+                        {
+                            proposedDate = PredecessorDate;
+                        }
+                    }
+
+                    // The start is snapped forward to a working day. Finish is Duration working days
+                    // from that start.
+                    task["Start"] = Project.Calendar.GetWorkingDate(proposedDate, true);
+                    task["Finish"] = Project.Calendar.GetFinish((DateTime)task["Start"], Convert.ToInt32(task["Duration"]));
               
-                //排序限制
-                LimitTaskByStart(task);
+                    //排序限制
+                    LimitTaskByStart(task);
+                }
+
+                //相同的时间范围是不必排序的
+                string time = Convert.ToDateTime(task["Start"]).Ticks + "-" + Convert.ToDateTime(task["Finish"]).Ticks;
+                // __orderTime stores "startTicks-finishTicks". If the range is unchanged since the
+                // last visit, successors and children are not re-walked. This stops repeated and
+                // circular propagation through links.
+                if (Convert.ToString(task["__orderTime"]) != time)
+                {
+                    task["__orderTime"] = time;
+
+                    //排序后置任务
+                    SyncSuccessorTasks(task);
+
+                    //排序子任务
+                    SyncChildrenTasksByStart(task);
+                }
+
+                if (!flag)
+                {
+                    SyncSummarys();
+                }
             }
-
-            //相同的时间范围是不必排序的
-            string time = Convert.ToDateTime(task["Start"]).Ticks + "-" + Convert.ToDateTime(task["Finish"]).Ticks;
-            // __orderTime stores "startTicks-finishTicks". If the range is unchanged since the
-            // last visit, successors and children are not re-walked. This stops repeated and
-            // circular propagation through links.
-            if (Convert.ToString(task["__orderTime"]) != time)
+            finally
             {
-                task["__orderTime"] = time;
-
-                //排序后置任务
-                SyncSuccessorTasks(task);
-
-                //排序子任务
-                SyncChildrenTasksByStart(task);
-            }
-
-            if (!flag)
-            {
-                SyncSummarys();
-                ClearSuccessorTasks();
+                if (!flag)
+                {
+                    ClearSuccessorTasks();
+                }
             }
 
         }
@@ -637,6 +651,7 @@ namespace MeltaZa.Data
             if (start.Ticks < linkStart.Ticks)
             {
                 start = linkStart;
+                finish = Project.Calendar.GetFinish(start, duration);
             }
             // Going past the summary finish moves the task back. If it then starts before the
             // summary start, the task is squeezed to fit and its Duration changes.
@@ -688,15 +703,16 @@ namespace MeltaZa.Data
 
             ArrayList ancestors = Project.GetAncestors(task["UID"].ToString());
             // Reversing the ancestor list makes the nearest summary come first, assuming
-            // GetAncestors lists from the root down.
+            // GetAncestors lists from the root down. Each summary can only narrow the range, so
+            // the latest start and the earliest finish win.
             ancestors.Reverse();
             foreach (Hashtable summary in ancestors)
             {
                 int type = Convert.ToInt32(summary["FixedDate"]);
                 if (type != 0 && summary["Start"] != null && summary["Finish"] != null)
                 {
-                    start = (DateTime)summary["Start"];
-                    finish = (DateTime)summary["Finish"];
+                    start = new DateTime(Math.Max(start.Ticks, ((DateTime)summary["Start"]).Ticks));
+                    finish = new DateTime(Math.Min(finish.Ticks, ((DateTime)summary["Finish"]).Ticks));
                     
                     break;
                 }
@@ -737,21 +753,21 @@ namespace MeltaZa.Data
                         break;
 
                     case 2:  // 必须开始于
-                        start = Project.Calendar.GetWorkingDate(consDate, true);
+                        start = new DateTime(Math.Max(start.Ticks, Project.Calendar.GetWorkingDate(consDate, true).Ticks));
                         break;
 
                     case 3:  // 必须完成于
 
-                        finish = Project.Calendar.GetWorkingDate(consDate, false);
+                        finish = new DateTime(Math.Min(finish.Ticks, Project.Calendar.GetWorkingDate(consDate, false).Ticks));
                         break;
 
                     case 4:  // 不早于
-                        start = Project.Calendar.GetWorkingDate(consDate, true);
+                        start = new DateTime(Math.Max(start.Ticks, Project.Calendar.GetWorkingDate(consDate, true).Ticks));
                         break;
 
                     case 7:  // 完成不晚于
 
-                        finish = Project.Calendar.GetWorkingDate(consDate, false);
+                        finish = new DateTime(Math.Min(finish.Ticks, Project.Calendar.GetWorkingDate(consDate, false).Ticks));
                         break;
                 }
 

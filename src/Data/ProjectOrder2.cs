@@ -49,24 +49,30 @@ namespace MeltaZa.Data
             // Successor lists must exist before ordering, because a changed task pushes its
             // successors through them.
             CreateSuccessorTasks();
+            try
             {
-                int i = 0;
-                int n = tasks.Count;
-                for (; i < n; i++)
                 {
-                    Hashtable task = (Hashtable)tasks[i];
-                    // Only top-level tasks start the pass; lower levels are reached through
-                    // SyncChildrenTasksByStart.
-                    if (task["OutlineLevel"].ToString() == "1")
+                    int i = 0;
+                    int n = tasks.Count;
+                    for (; i < n; i++)
                     {
-                        OrderTaskByStart(task);
+                        Hashtable task = (Hashtable)tasks[i];
+                        // Only top-level tasks start the pass; lower levels are reached through
+                        // SyncChildrenTasksByStart.
+                        if (task["OutlineLevel"].ToString() == "1")
+                        {
+                            OrderTaskByStart(task);
+                        }
                     }
                 }
+                // Summaries are rolled up once more after all moves, and only then are the temporary
+                // keys removed, even when ordering fails.
+                SyncSummarys();
             }
-            // Summaries are rolled up once more after all moves, and only then are the temporary
-            // keys removed.
-            SyncSummarys();
-            ClearSuccessorTasks();
+            finally
+            {
+                ClearSuccessorTasks();
+            }
         }
 
         public void OrderTaskByStart(Hashtable task)
@@ -80,55 +86,64 @@ namespace MeltaZa.Data
         public void OrderTaskByStart(Hashtable task, DateTime StartDate)
         {
             // Remembers whether a caller already built the successor lists; only the outermost
-            // call builds and clears them.
+            // call builds them, and clears them however it ends, even by an early return or an
+            // exception.
             bool isDefinedSuccessorTasks = IsSuccessorTasksCreated;
-
-            if (!IsSuccessorTasksCreated)
+            try
             {
-                CreateSuccessorTasks();
-                SyncSummarys();
-            }
-            // 不是摘要并且没有自动任务并且不需要清理自动任务, 就跳出
-            if (task["Summary"].ToString() != "1" && task["Start"] == null && !OrderNull) return;
-
-            DateTime startDate = CloneDate(StartDate);
-
-            // 非摘要任务 且有前置任务关联关系
-            if (task["Summary"].ToString() != "1")
-            {
-                ArrayList predecessorLinks = (ArrayList)task["PredecessorLink"];
-                if (predecessorLinks != null && predecessorLinks.Count > 0)
+                if (!IsSuccessorTasksCreated)
                 {
-                    // MinValue means no usable predecessor date yet, so the given start date is
-                    // kept.
-                    DateTime date2 = GetLastStartDateByPredecessorLink(task);
-                    if (date2 != DateTime.MinValue)
+                    CreateSuccessorTasks();
+                    SyncSummarys();
+                }
+                // 不是摘要并且没有自动任务并且不需要清理自动任务, 就跳出
+                if (task["Summary"].ToString() != "1" && task["Start"] == null && !OrderNull) return;
+
+                DateTime startDate = CloneDate(StartDate);
+
+                // 非摘要任务 且有前置任务关联关系
+                if (task["Summary"].ToString() != "1")
+                {
+                    ArrayList predecessorLinks = (ArrayList)task["PredecessorLink"];
+                    if (predecessorLinks != null && predecessorLinks.Count > 0)
                     {
-                        startDate = date2;
+                        // MinValue means no usable predecessor date yet, so the given start date is
+                        // kept.
+                        DateTime date2 = GetLastStartDateByPredecessorLink(task);
+                        if (date2 != DateTime.MinValue)
+                        {
+                            startDate = date2;
+                        }
                     }
+
+                    task["Start"] = this.Project.Calendar.GetWorkingDate(startDate, true);
+                    // Finish is always taken from Start and Duration, so an incoming Finish on a plain
+                    // task is never kept.
+                    task["Finish"] = this.Project.Calendar.GetFinish((DateTime)task["Start"], System.Convert.ToInt32(task["Duration"]));
+                    LimitTaskByStart(task);
                 }
 
-                task["Start"] = this.Project.Calendar.GetWorkingDate(startDate, true);
-                // Finish is always taken from Start and Duration, so an incoming Finish on a plain
-                // task is never kept.
-                task["Finish"] = this.Project.Calendar.GetFinish((DateTime)task["Start"], System.Convert.ToInt32(task["Duration"]));
-                LimitTaskByStart(task);
-            }
+                // The Start and Finish ticks act as a signature; successors and children are reordered
+                // only when it changes, which ends the recursion once dates settle.
+                String taskTime = Convert.ToDateTime(task["Start"]).Ticks + "-" + Convert.ToDateTime(task["Finish"]).Ticks;
+                if (Convert.ToString(task["__orderTime"]) != taskTime)
+                {
+                    task["__orderTime"] = taskTime;
+                    SyncSuccessorTasks(task);
+                    SyncChildrenTasksByStart(task);
+                }
 
-            // The Start and Finish ticks act as a signature; successors and children are reordered
-            // only when it changes, which ends the recursion once dates settle.
-            String taskTime = Convert.ToDateTime(task["Start"]).Ticks + "-" + Convert.ToDateTime(task["Finish"]).Ticks;
-            if (Convert.ToString(task["__orderTime"]) != taskTime)
-            {
-                task["__orderTime"] = taskTime;
-                SyncSuccessorTasks(task);
-                SyncChildrenTasksByStart(task);
+                if (!isDefinedSuccessorTasks)
+                {
+                    SyncSummarys();
+                }
             }
-
-            if (!isDefinedSuccessorTasks)
+            finally
             {
-                SyncSummarys();
-                ClearSuccessorTasks();
+                if (!isDefinedSuccessorTasks)
+                {
+                    ClearSuccessorTasks();
+                }
             }
         }
 
@@ -419,7 +434,7 @@ namespace MeltaZa.Data
                     case Project.CONSTRAINT_TYPES.ALAP: // "最晚开始时间":
                         // 间可能晚: 不用处理, 因为只要在 计算 Start Finish没有超过父级任务就行
                         break;
-                    case Project.CONSTRAINT_TYPES.StartNoEarlyThanDate: // "必须开始于：":
+                    case Project.CONSTRAINT_TYPES.MustStartOn: // "必须开始于：":
                         // Start-type constraints are applied only from the task itself; an
                         // ancestor's constraint reaches the task through GetSummaryLimitDate.
                         if (t == task)
@@ -427,21 +442,21 @@ namespace MeltaZa.Data
                             Start = this.Project.Calendar.GetWorkingDate(date, true);
                         }
                         break;
-                    case Project.CONSTRAINT_TYPES.StartNoLaterThanDate: // "最迟须于  开始:":
+                    case Project.CONSTRAINT_TYPES.MustFinishOn: // "必须完成于  完成:":
                         if (t == task)
                         {
                             Finish = this.Project.Calendar.GetWorkingDate(date, false);
                             Start = this.Project.Calendar.GetStart(Finish, Duration);
                         }
                         break;
-                    case Project.CONSTRAINT_TYPES.MustStartOn: // "在一下日期开始:":
+                    case Project.CONSTRAINT_TYPES.StartNoEarlyThanDate: // "不早于":
                         if (Start.Ticks < date.Ticks)
                         {
                             Start = this.Project.Calendar.GetWorkingDate(date, true);
                         }
                         break;
 
-                    case Project.CONSTRAINT_TYPES.MustFinishOn: // "必须完成于  完成:":
+                    case Project.CONSTRAINT_TYPES.StartNoLaterThanDate: // "最迟须于  开始:":
                         if (Start.Ticks > date.Ticks)
                         {
                             Start = this.Project.Calendar.GetWorkingDate(date, false);
@@ -487,6 +502,7 @@ namespace MeltaZa.Data
             if (Start.Ticks < Start2.Ticks)
             {
                 Start = Start2;
+                Finish = this.Project.Calendar.GetFinish(Start, Duration);
             }
             // When clipped at the end, the task is moved back so it ends at the limit. It is
             // shortened only if it would then start before the limit start.
@@ -515,8 +531,8 @@ namespace MeltaZa.Data
         }
 
         /// <summary>
-        /// Returns the Start/Finish window allowed by the task and its ancestors. The nearest
-        /// FixedDate task with dates ends the walk and sets both bounds.
+        /// Returns the Start/Finish window allowed by the task and its ancestors, the latest start
+        /// and earliest finish among them. The nearest FixedDate task with dates ends the walk.
         /// </summary>
         Hashtable GetSummaryLimitDate(Hashtable task)
         {
@@ -533,8 +549,8 @@ namespace MeltaZa.Data
                 int fixedDate = Convert.ToInt32(t["FixedDate"]);
                 if (fixedDate != 0 && t["Start"] != null && t["Finish"] != null)
                 {
-                    Start = (DateTime)t["Start"];
-                    Finish = (DateTime)t["Finish"];
+                    Start = new DateTime(Math.Max(Start.Ticks, ((DateTime)t["Start"]).Ticks));
+                    Finish = new DateTime(Math.Min(Finish.Ticks, ((DateTime)t["Finish"]).Ticks));
                     break;
                 }
 
@@ -565,18 +581,18 @@ namespace MeltaZa.Data
                         break;
                     case Project.CONSTRAINT_TYPES.ALAP: // "最晚开始时间":
                         break;
-                    case Project.CONSTRAINT_TYPES.StartNoEarlyThanDate: // "必须开始于：":
-                        Start = this.Project.Calendar.GetWorkingDate(date, true);
+                    case Project.CONSTRAINT_TYPES.MustStartOn: // "必须开始于：":
+                        Start = new DateTime(Math.Max(Start.Ticks, this.Project.Calendar.GetWorkingDate(date, true).Ticks));
                         break;
-                    case Project.CONSTRAINT_TYPES.StartNoLaterThanDate: // "最迟须于  开始:":
-                        Finish = this.Project.Calendar.GetWorkingDate(date, false);
+                    case Project.CONSTRAINT_TYPES.MustFinishOn: // "必须完成于  完成:":
+                        Finish = new DateTime(Math.Min(Finish.Ticks, this.Project.Calendar.GetWorkingDate(date, false).Ticks));
                         break;
                     // 允许超过限定时间, 然后做截断.. 
-                    case Project.CONSTRAINT_TYPES.MustStartOn: // "在一下日期开始:":
-                        Start = this.Project.Calendar.GetWorkingDate(date, true);
+                    case Project.CONSTRAINT_TYPES.StartNoEarlyThanDate: // "不早于":
+                        Start = new DateTime(Math.Max(Start.Ticks, this.Project.Calendar.GetWorkingDate(date, true).Ticks));
                         break;
                     case Project.CONSTRAINT_TYPES.FinishNoLaterThan: // "最迟须于  完成:":
-                        Finish = this.Project.Calendar.GetWorkingDate(date, false);
+                        Finish = new DateTime(Math.Min(Finish.Ticks, this.Project.Calendar.GetWorkingDate(date, false).Ticks));
                         break;
                 }
             }

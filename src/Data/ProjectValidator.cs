@@ -44,12 +44,12 @@ namespace MeltaZa.Data
 		}
 
 		protected void ValidTask(Hashtable task, Hashtable linkChains){
-            // A task already checked is skipped, even when it is reached again through another
-            // path.
-            if (this.ValidedTasks[task["UID"].ToString()] != null) return;
-
             String taskUID = task["UID"].ToString();
                     if (linkChains[taskUID] != null)  throw new Exception("前置任务出错, 有回环引用");
+
+            // A task already checked is skipped, even when it is reached again through another
+            // path, but only after the chain check above, so a loop through it is still found.
+            if (this.ValidedTasks[task["UID"].ToString()] != null) return;
                     linkChains[taskUID] = task;
 
 

@@ -94,7 +94,7 @@ namespace MeltaZa.Data
                     System.DateTime finish = (System.DateTime)FTask["ActualFinish"];
                     if (finish > FinishDate) FinishDate = finish;
                 }
-                OldTasksMap[FTask["UID"]] = FTask;
+                OldTasksMap[FTask["UID"].ToString()] = FTask;
                 i++;
             }
             System.Collections.ArrayList ATasks = new ArrayList();
@@ -109,7 +109,7 @@ namespace MeltaZa.Data
                 Hashtable Task = (Hashtable)Tasks[k];
                 if (Task == null) { k++; continue; }
                 ATasks.Add(Task);
-                TasksMap[Task["UID"]] = Task;
+                TasksMap[Task["UID"].ToString()] = Task;
 
                 System.Collections.ArrayList PredecessorLinks = (ArrayList)Task["PredecessorLink"];
                 if (PredecessorLinks != null && PredecessorLinks.Count > 0)
@@ -222,6 +222,8 @@ namespace MeltaZa.Data
             {
                 Hashtable Task = (Hashtable)Tasks[i];
                 string UID = Task["UID"].ToString();
+                // A task hidden by this view must not keep the row of an earlier one.
+                Task.Remove("_ViewIndex");
                 int Summary = Convert.ToInt32(Task["Summary"]);
                 int OutlineLevel = Convert.ToInt32(Task["OutlineLevel"]);
                 if (Summary == 1)
@@ -283,7 +285,7 @@ namespace MeltaZa.Data
             {
                 Hashtable Task = (Hashtable)ATasks[i];
                 // _ViewIndex is the row in the collapsed list; GetView relies on these values for
-                // paging and cross-page links. Values stay on hidden tasks from earlier calls.
+                // paging and cross-page links. Hidden tasks have none.
                 Task["_ViewIndex"] = i;
                 i++;
             }

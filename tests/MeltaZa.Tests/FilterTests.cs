@@ -43,6 +43,13 @@ namespace MeltaZa.Tests
             Assert.Equal(new[] { "Tidy" }, Filter("Owner", "<", "Ann"));
             Assert.Equal(new[] { "Plan", "Tidy" }, Filter("Owner", "notlike", "A"));
             Assert.Empty(Filter("Duration", "~", 3));
+
+            // Before Apply and after ClearApply every task is kept.
+            DefaultFilter filter = new DefaultFilter();
+            Assert.Equal(4, filter.Filter(Tasks()).Count);
+            filter.Apply("Duration", ">", 3);
+            filter.ClearApply();
+            Assert.Equal(4, filter.Filter(Tasks()).Count);
         }
 
         [Fact]

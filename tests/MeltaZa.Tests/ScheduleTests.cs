@@ -89,6 +89,34 @@ namespace MeltaZa.Tests
 
             Assert.Equal(TestData.Day(14), project.GetTaskByUID("a")["Start"]);
             Assert.Equal(TestData.Day(14), project.GetTaskByUID("s")["Start"]);
+
+            // The inner summary's later start bounds A, not the outer one's.
+            Project nested = Schedule(
+                "[{UID:'g',Name:'G',ConstraintType:2,ConstraintDate:'2026-01-06T00:00:00',children:[" +
+                "{UID:'s',Name:'S',ConstraintType:2,ConstraintDate:'2026-01-12T00:00:00',children:[{UID:'a',Name:'A',Duration:2," + Start + "}]}]}]");
+            Assert.Equal(TestData.Day(12), nested.GetTaskByUID("a")["Start"]);
+
+            // B, moved up to its fixed summary's start, is squeezed to end with the summary.
+            Project fixedDate = Schedule(
+                "[{UID:'f',Name:'F',FixedDate:1,Start:'2026-01-07T00:00:00',Finish:'2026-01-13T23:23:59',children:[" +
+                "{UID:'b',Name:'B',Duration:6," + Start + ",ConstraintType:2,ConstraintDate:'2026-01-05T00:00:00'}]}]");
+            Assert.Equal(EndOf(13), fixedDate.GetTaskByUID("b")["Finish"]);
+            Assert.Equal(5, fixedDate.GetTaskByUID("b")["Duration"]);
+        }
+
+        [Fact]
+        public void OrderingOneTaskLeavesNoSuccessorLists()
+        {
+            Project project = new Project();
+            project.Load(TestData.Project(
+                "[{UID:'a',Name:'A',Duration:2},{UID:'b',Name:'B',Duration:1,PredecessorLink:[{PredecessorUID:'a',Type:1}]}]"));
+            Hashtable a = project.GetTaskByUID("a");
+
+            // A has no Start, so neither scheduler places it.
+            new ProjectOrder(project, project.GetData()).OrderTaskByStart(a);
+            Assert.Null(a["SuccessorTasks"]);
+            new ProjectOrder2(project, project.GetData()).OrderTaskByStart(a);
+            Assert.Null(a["SuccessorTasks"]);
         }
 
         [Fact]
@@ -106,6 +134,14 @@ namespace MeltaZa.Tests
             Assert.Contains("回环", cycle.Message);
             Exception noDate = Assert.ThrowsAny<Exception>(() => project.Load(TestData.Project("[{UID:'a',Name:'A',ConstraintType:2}]")));
             Assert.Contains("限制日期", noDate.Message);
+
+            // S waits for P, and P for T inside S.
+            Project throughSummary = new Project();
+            throughSummary.Load(TestData.Project("[{UID:'s',Name:'S',children:[{UID:'t',Name:'T'}]},{UID:'p',Name:'P'}]"));
+            throughSummary.GetTaskByUID("s")["PredecessorLink"] = JSON.Decode("[{PredecessorUID:'p',Type:1}]");
+            throughSummary.GetTaskByUID("p")["PredecessorLink"] = JSON.Decode("[{PredecessorUID:'t',Type:1}]");
+            Exception loop = Assert.ThrowsAny<Exception>(() => new ProjectValidator(throughSummary).ValidProject(throughSummary.GetData()));
+            Assert.Contains("回环", loop.Message);
         }
 
         [Fact]
@@ -138,6 +174,17 @@ namespace MeltaZa.Tests
             Assert.Equal(TestData.Day(12), project.GetTaskByUID("c")["Start"]);
             Assert.Equal(EndOf(9), project.GetTaskByUID("s")["Finish"]);
             Assert.Null(project.GetTaskByUID("b")["SuccessorTasks"]);
+
+            Project constrained = new Project();
+            constrained.Load(TestData.Project(
+                "[{UID:'a',Name:'A',Duration:5," + Start + "}," +
+                "{UID:'mfo',Name:'MFO',Duration:2," + Start + ",ConstraintType:" + Project.CONSTRAINT_TYPES.MustFinishOn + ",ConstraintDate:'2026-01-09T00:00:00'}," +
+                "{UID:'snlt',Name:'SNLT',Duration:2," + Start + ",ConstraintType:" + Project.CONSTRAINT_TYPES.StartNoLaterThanDate + ",ConstraintDate:'2026-01-07T00:00:00'," +
+                "PredecessorLink:[{PredecessorUID:'a',Type:1}]}]"));
+            new ProjectOrder2(constrained, constrained.GetData()).OrderProjectByStart(TestData.Day(5), false);
+            Assert.Equal(EndOf(9), constrained.GetTaskByUID("mfo")["Finish"]);
+            Assert.Equal(TestData.Day(7), constrained.GetTaskByUID("snlt")["Start"]);
+            Assert.Equal(EndOf(8), constrained.GetTaskByUID("snlt")["Finish"]);
         }
 
         static ProjectCalendar Calendar(string weekDays, string exceptions)
@@ -150,9 +197,10 @@ namespace MeltaZa.Tests
         [Fact]
         public void CalendarCountsWorkingDays()
         {
-            // Wednesday 7 January is a holiday and Saturday 17 January a working day.
+            // Wednesday 7 January is a holiday, given in working hours, and Saturday 17 January a
+            // working day.
             ProjectCalendar calendar = Calendar(FiveDays,
-                "[{DayType:0,DayWorking:0,TimePeriod:{FromDate:'2026-01-07T00:00:00',ToDate:'2026-01-07T00:00:00'}}," +
+                "[{DayType:0,DayWorking:0,TimePeriod:{FromDate:'2026-01-07T08:00:00',ToDate:'2026-01-07T17:00:00'}}," +
                 "{DayType:0,DayWorking:1,TimePeriod:{FromDate:'2026-01-17T00:00:00',ToDate:'2026-01-17T00:00:00'}}]");
 
             Assert.True(calendar.IsWorkingDate(TestData.Day(5)));
@@ -175,6 +223,7 @@ namespace MeltaZa.Tests
             Assert.ThrowsAny<Exception>(() => Calendar("[{DayType:1,DayWorking:1}]", "[]"));
             Assert.ThrowsAny<Exception>(() => Calendar(FiveDays.Replace("DayWorking:1", "DayWorking:0"), "[]"));
             Assert.ThrowsAny<Exception>(() => Calendar(FiveDays, "[{DayType:0,DayWorking:1}]"));
+            Assert.ThrowsAny<Exception>(() => Calendar(FiveDays, "[{DayType:0,DayWorking:0}]"));
         }
 
         [Fact]
@@ -186,6 +235,8 @@ namespace MeltaZa.Tests
                 "{UID:'s',Name:'S',children:[{UID:'a',Name:'A',Duration:4},{UID:'b',Name:'B',Duration:4},{UID:'c',Name:'C',Duration:2}]}," +
                 "{UID:'d',Name:'D',Duration:10,PercentComplete:100}]}]"));
             PercentComplete percent = new PercentComplete(project, project.GetData());
+            // Another project's instance leaves this one alone.
+            new PercentComplete(new Project(), null);
 
             project.GetTaskByUID("s")["PercentComplete"] = 50;
             percent.SyncChildrenComplete(project.GetTaskByUID("s"));
@@ -198,6 +249,16 @@ namespace MeltaZa.Tests
             project.GetTaskByUID("c")["PercentComplete"] = 100;
             percent.SyncParentComplete(project.GetTaskByUID("c"));
             Assert.Equal(70, project.GetTaskByUID("s")["PercentComplete"]);
+
+            // Milestones weigh alike.
+            Project milestones = new Project();
+            milestones.Load(TestData.Project("[{UID:'m',Name:'M',children:[{UID:'x',Name:'X',Duration:0},{UID:'y',Name:'Y',Duration:0}]}]"));
+            PercentComplete milestonePercent = new PercentComplete(milestones, milestones.GetData());
+            milestonePercent.SyncChildrenComplete(milestones.GetTaskByUID("m"));
+            Assert.Equal(0, milestones.GetTaskByUID("x")["PercentComplete"]);
+            milestones.GetTaskByUID("x")["PercentComplete"] = 100;
+            milestonePercent.SyncParentComplete(milestones.GetTaskByUID("x"));
+            Assert.Equal(50, milestones.GetTaskByUID("m")["PercentComplete"]);
         }
     }
 }

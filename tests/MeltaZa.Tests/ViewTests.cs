@@ -68,6 +68,13 @@ namespace MeltaZa.Tests
             Hashtable window = (Hashtable)moved["CollapsedView"];
             Assert.Equal(2L, window["StartRow"]);
             Assert.Equal(new[] { "c" }, Array.ConvertAll(((ArrayList)window["Nodes"]).ToArray(), n => n.ToString()));
+
+            // B, shown by an earlier view and hidden now, is no link task of the page.
+            Project linked = new Project();
+            linked.Load(TestData.Project(
+                "[{UID:'s',Name:'S',children:[{UID:'a',Name:'A'},{UID:'b',Name:'B',PredecessorLink:[{PredecessorUID:'c',Type:1}]}]},{UID:'c',Name:'C'},{UID:'d',Name:'D'}]"));
+            CollapsedView(linked, "{StartRow:0,EndRow:9,ExpandedAll:true,Nodes:[]}");
+            Assert.Empty((ArrayList)CollapsedView(linked, "{StartRow:0,EndRow:1,ExpandedAll:true,Nodes:['s']}")["LinkTasks"]);
         }
 
         [Fact]
@@ -155,6 +162,11 @@ namespace MeltaZa.Tests
             Assert.Equal(new DateTime(2026, 4, 1), page["ViewFinishDate"]);
             // The last page is the one asked past the end.
             Assert.Equal(new[] { "e" }, UIDs(gantt.GetPagedData(7, 2)["Tasks"]));
+
+            // With numeric UIDs, linked tasks on the page are no link tasks either.
+            DataGantt numeric = new DataGantt();
+            numeric.LoadData(TestData.Project("[{UID:1,Name:'A'},{UID:2,Name:'B',PredecessorLink:[{PredecessorUID:1,Type:1}]}]"));
+            Assert.Empty((ArrayList)numeric.GetPagedData(0, 2)["LinkTasks"]);
         }
 
         static DataTree List(DataTree tree)
