@@ -141,6 +141,8 @@ namespace MeltaZa.Tests
             // A file that can't be read still closes the application.
             Assert.ThrowsAny<Exception>(() => handle.ReadMPP(TestData.WriteFile(folder, "bad.mpp", "not a project")));
             Assert.Equal(MppApplicationState.Closed, handle.MppAppState);
+            Assert.ThrowsAny<Exception>(() => handle.ConvertXMLtoMPP(mpp, Path.Combine(folder, "missing.xml")));
+            Assert.Equal(MppApplicationState.Closed, handle.MppAppState);
         }
 
         [Fact]
