@@ -128,9 +128,10 @@ namespace MeltaZa.Utils
                 return ToArray((ArrayList)obj, cls);
             }
 
-            if (Nullable.GetUnderlyingType(cls) != null)
+            Type underlyingType = Nullable.GetUnderlyingType(cls);
+            if (underlyingType != null)
             {
-                return ToClass(obj, Nullable.GetUnderlyingType(cls));
+                return ToClass(obj, underlyingType);
             }
 
             if (cls.IsGenericType)
