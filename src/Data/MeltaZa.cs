@@ -1,7 +1,6 @@
 namespace MeltaZa.Data
 {
     using System;
-    using System.Data.SqlClient;
     using System.Collections;
     
     
@@ -46,7 +45,6 @@ namespace MeltaZa.Data
 namespace MeltaZa.Data
 {
     using System;
-    using System.Data.SqlClient;
     using System.Collections;
     
     /// <summary>

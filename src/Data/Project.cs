@@ -411,7 +411,7 @@ namespace MeltaZa.Data
         public ArrayList GetAncestors(string taskUID)
         {
             ArrayList ancestors = new ArrayList();
-            while (1 == 1)
+            while (true)
             {
                 Hashtable parentTask = GetParentTask(taskUID);
                 if (parentTask == null || parentTask == TaskRoot)
@@ -507,7 +507,7 @@ namespace MeltaZa.Data
                         for (int j = PredecessorLinks.Count - 1; j >= 0; j--)
                         {
                             Hashtable predecessorLink = PredecessorLinks[j] as Hashtable;
-                            Hashtable preTask = (Hashtable)GetTaskByUID(predecessorLink["PredecessorUID"].ToString());
+                            Hashtable preTask = GetTaskByUID(predecessorLink["PredecessorUID"].ToString());
                             //去除引用不合法的前置和摘要任务
                             if (preTask == null || preTask["Summary"].ToString() == "1")
                             {
@@ -571,11 +571,9 @@ namespace MeltaZa.Data
 
             if (Logic)
             {
-                DateTime start = DateTime.Now;
                 SyncTasks();
                 if (this._CanOrder)
                 {
-                    TimeSpan ts = DateTime.Now - start;
                     Order.OrderProjectByStart(proposedDate, clearLimit);
                     Critical.CreateCritical();
                 }

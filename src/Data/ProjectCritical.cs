@@ -2,7 +2,6 @@ namespace MeltaZa.Data
 {
     using System;
     using System.Collections;
-    using System.IO.Compression;
     using MeltaZa.Utils;
 
     /// <summary>

@@ -49,9 +49,6 @@ namespace MeltaZa.Data
         /// <param name="clearLimit"></param>
         public void OrderProjectByStart(DateTime proposedDate, bool clearLimit)
         {
-            //计算开始
-            DateTime start = DateTime.Now;
-
             // Clearing limits also means that tasks with no Start must be scheduled, so the skip
             // rule in OrderTaskByStart is turned off.
             OrderNull = clearLimit;
@@ -104,8 +101,6 @@ namespace MeltaZa.Data
                 // in the task data, even when ordering fails.
                 ClearSuccessorTasks();
             }
-            TimeSpan ts = DateTime.Now - start;
-
         }
         /// <summary>
         /// 根据起始日期排序一条任务
@@ -282,8 +277,7 @@ namespace MeltaZa.Data
                 // MinValue start means no ancestor sets a lower bound, so the child falls back to
                 // the project start.
                 DateTime start = (DateTime)summaryDate["Start"];
-                DateTime finish = (DateTime)summaryDate["Finish"];
-                
+
                 if (start.Ticks != DateTime.MinValue.Ticks)
                 {
                     OrderTaskByStart(subTask, start);
@@ -476,7 +470,6 @@ namespace MeltaZa.Data
 
                 DateTime preStart = CloneDate(predecessor["Start"]);
                 DateTime preFinish = CloneDate(predecessor["Finish"]);
-                int preDays = Convert.ToInt32(predecessor["Duration"]);
 
                 switch (Convert.ToInt32(link["Type"].ToString()))
                 { 
@@ -505,8 +498,6 @@ namespace MeltaZa.Data
 
                         break;
                     case 3:         // 开始－开始
-
-                        preStart = preStart;
 
                         break;
 

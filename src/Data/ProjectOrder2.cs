@@ -224,7 +224,6 @@ namespace MeltaZa.Data
                 // at the project start when no limit applies.
                 Hashtable limit = GetSummaryLimitDate(node);
                 DateTime Start = (DateTime)limit["Start"];
-                DateTime Finish = (DateTime)limit["Finish"];
 
                 if (Start.Ticks != DateTime.MinValue.Ticks)
                 {
@@ -275,7 +274,6 @@ namespace MeltaZa.Data
 
                 DateTime pStart = CloneDate(preTask["Start"]);
                 DateTime pFinish = CloneDate(preTask["Finish"]);
-                int pDuration = System.Convert.ToInt32(preTask["Duration"]);
                 int type = System.Convert.ToInt32(pLink["Type"].ToString());
                 switch (type)
                 {
@@ -293,8 +291,8 @@ namespace MeltaZa.Data
                         pFinish = this.Project.Calendar.GetWorkingDate(pStart.AddDays(-1), false);
                         pStart = this.Project.Calendar.GetStart(pFinish, duration);
                         break;
+                    // Type 3 starts with the predecessor, so pStart stands.
                     case 3:
-                        pStart = pStart;
                         break;
                 }
                 int lag = System.Convert.ToInt32(pLink["LinkLag"]);
@@ -385,9 +383,6 @@ namespace MeltaZa.Data
         /// </summary>
         void LimitTaskByStart(Hashtable task)
         {
-            if (task["Name"].ToString() == "确定项目范围")
-            {
-            }
             if (task["Start"] == null || task["Finish"] == null) return;
 
             DateTime Start = (DateTime)task["Start"];

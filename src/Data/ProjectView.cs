@@ -135,8 +135,8 @@ namespace MeltaZa.Data
             {
                 // Collapsing numbered the visible tasks in order, so the page's first and last
                 // _ViewIndex give its visible range.
-                MinViewIndex = Convert.ToInt32((((ArrayList)ATasks)[0] as Hashtable)["_ViewIndex"]);
-                MaxViewIndex = Convert.ToInt32((((ArrayList)ATasks)[ATasks.Count - 1] as Hashtable)["_ViewIndex"]);
+                MinViewIndex = Convert.ToInt32((ATasks[0] as Hashtable)["_ViewIndex"]);
+                MaxViewIndex = Convert.ToInt32((ATasks[ATasks.Count - 1] as Hashtable)["_ViewIndex"]);
 
                 int t = 0;
                 int tcount = OldTasks.Count;

@@ -144,7 +144,6 @@ namespace MeltaZa.Utils
 
         public static Array ToArray(ArrayList list, Type arrayType)
         {
-            Array obj = new int[2];
             // Creates the array via the array type's constructor with the list length.
             Array array = (Array)arrayType.InvokeMember("Set", BindingFlags.CreateInstance, null, null, new object[] { list.Count });
             Type itemType = arrayType.GetElementType();
@@ -224,7 +223,7 @@ namespace MeltaZa.Utils
                     }
                     fi.SetValue(ret, fvalue);
                 }
-                catch (Exception e)
+                catch (Exception)
                 {
                 }
             }
@@ -248,7 +247,7 @@ namespace MeltaZa.Utils
                     }
                     pi.SetValue(ret, ptvalue, null);
                 }
-                catch (Exception e)
+                catch (Exception)
                 {
                 }
             }

@@ -486,35 +486,12 @@ namespace MeltaZa.Utils
 		
 		public static void ToXMLFile(string filePath, Hashtable hs)
 		{
-			// Both branches create or overwrite the file in UTF-8 with a byte order mark. The file
-			// is opened and truncated before ToXML runs, so if ToXML throws, the file is left
-			// empty.
-			if (File.Exists(filePath))
+			// Creates or overwrites the file in UTF-8 with a byte order mark. The file is opened
+			// and truncated before ToXML runs, so if ToXML throws, the file is left empty.
+			using (StreamWriter sw = new StreamWriter(filePath, false, System.Text.Encoding.UTF8))
 			{
-				StreamWriter sw = new StreamWriter(filePath, false, System.Text.Encoding.UTF8);
-				try
-				{
-					sw.WriteLine(ToXML(hs));
-				}
-				finally
-				{
-					if (sw != null) ((IDisposable)sw).Dispose();
-				}
+				sw.WriteLine(ToXML(hs));
 			}
-			else
-			{
-				StreamWriter fs = new StreamWriter(filePath, false, System.Text.Encoding.UTF8);
-				try
-				{
-					fs.WriteLine(ToXML(hs));
-				}
-				finally
-				{
-					if (fs != null) ((IDisposable)fs).Dispose();
-				}
-			}
-			
-
 		}
 	}
 }

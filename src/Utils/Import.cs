@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 using System.Xml;
-using MeltaZa.Utils;
 
 namespace MeltaZa.Utils {
     class Import {
@@ -29,7 +28,6 @@ namespace MeltaZa.Utils {
 			return (Hashtable) XML2OBJ(doc);
         }
 		private static object XML2OBJ(XmlDocument doc) {
-			XmlNode root = doc.DocumentElement;
 			XmlNamespaceManager MyNSMgr = new XmlNamespaceManager(doc.NameTable);
 			// Project XML elements live in this default namespace. Every XPath query here must use
 			// the "ns" prefix, or it matches nothing.
@@ -232,7 +230,6 @@ namespace MeltaZa.Utils {
 			return result;						
 		}
 		private static ArrayList getWeekDays(XmlNode nd) {
-			Hashtable item = new Hashtable();
 			ArrayList result = new ArrayList();
 			XmlNodeList weekDayNodes = nd.ChildNodes;
 			Hashtable weekDay = new Hashtable();

@@ -1,5 +1,3 @@
-using Microsoft.Office.Interop.MSProject;
-
 namespace MeltaZa.Utils
 {
     /// <summary>

@@ -235,11 +235,7 @@ namespace MeltaZa.Utils
         /// <returns>Mpp文件路径</returns>
         public string ConvertXMLtoMPP(string mppFile, string xmlFile)
         {
-            // These three locals are never passed to FileOpen; the literal arguments are used
-            // instead.
-            object missing = System.Reflection.Missing.Value;
             object isReadOnly = true;
-            object isConfirmConverter = true;
 
             try
             {

@@ -59,7 +59,7 @@ namespace MeltaZa.Utils
                         {
                             // Integer division truncates lags shorter than 4800 to 0, and Write
                             // multiplies by the same 4800, so the round trip loses the remainder.
-                            link["LinkLag"] = Convert.ToInt32(linkLagMinutes / 4800);
+                            link["LinkLag"] = linkLagMinutes / 4800;
                         }
                     }
                 }
@@ -143,7 +143,7 @@ namespace MeltaZa.Utils
                         int linkLagMinutes = Convert.ToInt32(link["LinkLag"]);
                         if (linkLagMinutes != 0)
                         {
-                            link["LinkLag"] = Convert.ToInt32(linkLagMinutes * 4800);
+                            link["LinkLag"] = linkLagMinutes * 4800;
                         }
                     }
                 }
