@@ -35,7 +35,7 @@ namespace MeltaZa.Data
         }
         public string NodesField = "children";
         /// <summary>
-        /// Task ConstraintType values, the same numbers that ProjectOrder's switch cases give.
+        /// Task ConstraintType values, the same numbers as in Project XML.
         /// </summary>
         public class CONSTRAINT_TYPES
         {

@@ -62,9 +62,8 @@ namespace MeltaZa.Data
                     Hashtable task = (Hashtable)TaskList[i];
                     task.Remove("Start");
                     task.Remove("Finish");
-                    // ConstraintType 0 is the loose "as soon as possible" type, so the later
-                    // checks need no ConstraintDate.
-                    task["ConstraintType"] = 0;
+                    // ASAP is a loose type, so the later checks need no ConstraintDate.
+                    task["ConstraintType"] = Project.CONSTRAINT_TYPES.ASAP;
                     task.Remove("ConstraintDate");
                     task.Remove("__orderTime");
                 }
@@ -348,16 +347,17 @@ namespace MeltaZa.Data
                             int consType = Convert.ToInt32(task["ConstraintType"].ToString());
                             switch (consType)
                             { 
-                                case 0:
-                                case 1:  
+                                case Project.CONSTRAINT_TYPES.ASAP:
+                                case Project.CONSTRAINT_TYPES.ALAP:  
                                     
                                     break;
                                 default :
 
                                     if (consDate == DateTime.MinValue)
                                     {
-                                        // Every type other than 0 and 1 needs a ConstraintDate.
-                                        // Without one it truncates to MinValue and fails here.
+                                        // Every type other than ASAP and ALAP needs a
+                                        // ConstraintDate. Without one it truncates to MinValue
+                                        // and fails here.
                                         throw new Exception("任务 " + task["Name"] + " 有非宽松限制类型, 必须有限制日期");
                                     }
                                     break;
@@ -365,15 +365,15 @@ namespace MeltaZa.Data
 
                             switch (consType)
                             {
-                                case 2:  //必须开始
+                                case Project.CONSTRAINT_TYPES.MustStartOn:  //必须开始
                                    
                                     summaryStart = Project.Calendar.GetWorkingDate(consDate, true);
                                     break;
-                                case 3:  //必须完成
+                                case Project.CONSTRAINT_TYPES.MustFinishOn:  //必须完成
                                     
                                     summaryFinish = Project.Calendar.GetWorkingDate(consDate, false);
                                     break;
-                                case 5:  //不晚于
+                                case Project.CONSTRAINT_TYPES.StartNoLaterThanDate:  //不晚于
                                     
                                     if (summaryStart > consDate)
                                     {
@@ -381,7 +381,7 @@ namespace MeltaZa.Data
                                         summaryStart = new DateTime(summaryStart.Year, summaryStart.Month, summaryStart.Day);
                                     }
                                     break;
-                                case 6:  //完成不早于
+                                case Project.CONSTRAINT_TYPES.FinishNoEarlyThan:  //完成不早于
                                     
                                     DateTime date6 = new DateTime(summaryFinish.Year, summaryFinish.Month, summaryFinish.Day);
                                     if (date6 < consDate)
@@ -550,8 +550,8 @@ namespace MeltaZa.Data
                 int consType = Convert.ToInt32(task["ConstraintType"].ToString());
                 switch (consType)
                 {
-                    case 0:
-                    case 1:
+                    case Project.CONSTRAINT_TYPES.ASAP:
+                    case Project.CONSTRAINT_TYPES.ALAP:
 
                         break;
                     default:
@@ -566,17 +566,17 @@ namespace MeltaZa.Data
 
                 switch (consType)
                 {
-                    case 0:  // 越快越好
+                    case Project.CONSTRAINT_TYPES.ASAP:  // 越快越好
 
                         break;
-                    case 1:  // 越晚越好
+                    case Project.CONSTRAINT_TYPES.ALAP:  // 越晚越好
 
                         break;
-                    case 2:  // "必须开始于"
+                    case Project.CONSTRAINT_TYPES.MustStartOn:  // "必须开始于"
                         start = Project.Calendar.GetWorkingDate(consDate, true);
                         
                         break;
-                    case 3:  // "必须完成于"
+                    case Project.CONSTRAINT_TYPES.MustFinishOn:  // "必须完成于"
 
                         finish = Project.Calendar.GetWorkingDate(consDate, false);
                         // The task is anchored on its finish, so start is found by walking back
@@ -584,7 +584,7 @@ namespace MeltaZa.Data
                         start = Project.Calendar.GetStart(finish, duration);
 
                         break;
-                    case 4:  // "不早于"
+                    case Project.CONSTRAINT_TYPES.StartNoEarlyThanDate:  // "不早于"
 
                         if (start.Ticks < consDate.Ticks)
                         {
@@ -592,7 +592,7 @@ namespace MeltaZa.Data
                         }
 
                         break;
-                    case 5:  // "不晚于"
+                    case Project.CONSTRAINT_TYPES.StartNoLaterThanDate:  // "不晚于"
 
                         if (start.Ticks > consDate.Ticks)
                         {
@@ -603,7 +603,7 @@ namespace MeltaZa.Data
                         }
 
                         break;
-                    case 6:  // "完成不早于"
+                    case Project.CONSTRAINT_TYPES.FinishNoEarlyThan:  // "完成不早于"
 
                         DateTime date6 = new DateTime(finish.Year, finish.Month, finish.Day);
                         if (date6.Ticks < consDate.Ticks)
@@ -614,7 +614,7 @@ namespace MeltaZa.Data
                         }
 
                         break;
-                    case 7:  // "完成不晚于"
+                    case Project.CONSTRAINT_TYPES.FinishNoLaterThan:  // "完成不晚于"
 
                         DateTime date7 = new DateTime(finish.Year, finish.Month, finish.Day);
                         if (date7.Ticks > consDate.Ticks)
@@ -719,8 +719,8 @@ namespace MeltaZa.Data
 
                 switch (consType)
                 {
-                    case 0:
-                    case 1:
+                    case Project.CONSTRAINT_TYPES.ASAP:
+                    case Project.CONSTRAINT_TYPES.ALAP:
 
                         break;
                     default:
@@ -734,29 +734,29 @@ namespace MeltaZa.Data
 
                 switch (consType)
                 {
-                    // Types 5 and 6 (start not later, finish not earlier) are validated but give
-                    // no bound for children.
-                    case 0:  // ASAP
+                    // StartNoLaterThanDate and FinishNoEarlyThan are validated but give no bound
+                    // for children.
+                    case Project.CONSTRAINT_TYPES.ASAP:
 
                         break;
 
-                    case 1:  // ALAP
+                    case Project.CONSTRAINT_TYPES.ALAP:
                         break;
 
-                    case 2:  // 必须开始于
+                    case Project.CONSTRAINT_TYPES.MustStartOn:  // 必须开始于
                         start = new DateTime(Math.Max(start.Ticks, Project.Calendar.GetWorkingDate(consDate, true).Ticks));
                         break;
 
-                    case 3:  // 必须完成于
+                    case Project.CONSTRAINT_TYPES.MustFinishOn:  // 必须完成于
 
                         finish = new DateTime(Math.Min(finish.Ticks, Project.Calendar.GetWorkingDate(consDate, false).Ticks));
                         break;
 
-                    case 4:  // 不早于
+                    case Project.CONSTRAINT_TYPES.StartNoEarlyThanDate:  // 不早于
                         start = new DateTime(Math.Max(start.Ticks, Project.Calendar.GetWorkingDate(consDate, true).Ticks));
                         break;
 
-                    case 7:  // 完成不晚于
+                    case Project.CONSTRAINT_TYPES.FinishNoLaterThan:  // 完成不晚于
 
                         finish = new DateTime(Math.Min(finish.Ticks, Project.Calendar.GetWorkingDate(consDate, false).Ticks));
                         break;

@@ -38,7 +38,7 @@ namespace MeltaZa.Data
                     Hashtable task = (Hashtable)tasks[i];
                     task.Remove("Start");
                     task.Remove("Finish");
-                    task["ConstraintType"] = 0; // Project.CONSTRAINT_TYPES.ASAP;
+                    task["ConstraintType"] = Project.CONSTRAINT_TYPES.ASAP;
                     task.Remove("ConstraintDate");
                     task.Remove("__orderTime");
                 }

@@ -103,7 +103,7 @@ namespace MeltaZa.Data
             // A fixed-date summary is always ASAP; its dates are its limit.
             if (StringUtil.IsNullOrEmpty(task["ConstraintType"]) || (task["Summary"].ToString() == "1" && task["FixedDate"].ToString() == "1"))
             {
-                task["ConstraintType"] = 0; // Project.CONSTRAINT_TYPES.ASAP;
+                task["ConstraintType"] = Project.CONSTRAINT_TYPES.ASAP;
             }
 
 
