@@ -226,12 +226,12 @@ namespace MeltaZa.Data
                             // for example page 10..19 with tasks at 3 and 7. Such links are
                             // skipped. Every other link touches or crosses the page, for example 5
                             // to 25, and its off-page ends are added.
-                            bool IsIntersect =
+                            bool IsOffPage =
                                 (curViewIndex < StartIndex || curViewIndex > EndIndex) &&
                                 (findViewIndex < StartIndex || findViewIndex > EndIndex) &&
                                 (curViewIndex < StartIndex && findViewIndex > EndIndex) == false &&
                                 (findViewIndex < StartIndex && curViewIndex > EndIndex) == false;
-                            if (!IsIntersect)
+                            if (!IsOffPage)
                             {
                                 if (mapTable[CurUID] == null)
                                 {

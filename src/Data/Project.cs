@@ -372,8 +372,8 @@ namespace MeltaZa.Data
             for (int i = 0, k = tasks.Count; i < k; i++)
             {
                 Hashtable t = (Hashtable)tasks[i];
-                string indexOf = t["OutlineNumber"].ToString();
-                if (indexOf.IndexOf(p) == 0)
+                string outlineNumber = t["OutlineNumber"].ToString();
+                if (outlineNumber.IndexOf(p) == 0)
                 {
                     descendants.Add(t);
                 }
@@ -460,9 +460,9 @@ namespace MeltaZa.Data
             ArrayList Resources = (ArrayList)DataProject["Resources"];
             for (int i = 0, k = Resources.Count; i < k; i++)
             {
-                Hashtable resourece = (Hashtable)Resources[i];
-                if (HashedResources[resourece["UID"].ToString()] != null) throw new System.Exception("资源UID必须唯一");
-                HashedResources[resourece["UID"].ToString()] = resourece;
+                Hashtable resource = (Hashtable)Resources[i];
+                if (HashedResources[resource["UID"].ToString()] != null) throw new System.Exception("资源UID必须唯一");
+                HashedResources[resource["UID"].ToString()] = resource;
             }
         }
         /// <summary>

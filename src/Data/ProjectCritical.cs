@@ -34,10 +34,10 @@ namespace MeltaZa.Data
             ArrayList taskChains = GetTaskChains(lastTasks);
 
             int j, k;
-            Hashtable task, succTask, predecessorLink;
+            Hashtable task, predecessorTask, predecessorLink;
             DateTime predStart, predFinish, succStart, succFinish;
             long earlyStart;
-            long lateFinish;
+            long lateStart;
 
 
             // Each chain runs from a last-finishing task at index 0 back to a task with no
@@ -52,41 +52,39 @@ namespace MeltaZa.Data
                     // Duration must be an integer string; any other text throws FormatException.
                     int duration = Convert.ToInt32(task["Duration"].ToString());
 
-                    #region
-                    int succTaskIndex = j + 1;
+                    int predecessorTaskIndex = j + 1;
                     // The early dates come from the next element in the chain, the task's
                     // predecessor in the schedule. The last element has no predecessor and keeps
                     // its own scheduled dates.
-                    if (0 <= succTaskIndex && succTaskIndex <= k - 1)
+                    if (0 <= predecessorTaskIndex && predecessorTaskIndex <= k - 1)
                     {
-                        succTask = (Hashtable)taskChain[succTaskIndex];
+                        predecessorTask = (Hashtable)taskChain[predecessorTaskIndex];
 
-                        succStart = CloneDate(succTask["Start"]);
-                        succFinish = CloneDate(succTask["Finish"]);
+                        predStart = CloneDate(predecessorTask["Start"]);
+                        predFinish = CloneDate(predecessorTask["Finish"]);
 
-                        // Argument order is predecessor then successor, matching how the link is
-                        // stored on the successor. It is assumed to exist; a null result throws
-                        // here.
-                        predecessorLink = Project.GetPredecessorLink(task["UID"].ToString(), succTask["UID"].ToString());
+                        // The link is stored on the task and names its predecessor. It is assumed
+                        // to exist; a null result throws here.
+                        predecessorLink = Project.GetPredecessorLink(task["UID"].ToString(), predecessorTask["UID"].ToString());
                         switch (Convert.ToInt32(predecessorLink["Type"].ToString()))
                         {
                             case 0: // 完成-完成 (FF)
-                                task["EarlyFinish"] = succFinish;
+                                task["EarlyFinish"] = predFinish;
                                 task["EarlyStart"] = this.Project.Calendar.GetStart((DateTime)task["EarlyFinish"], duration);
                                 break;
                             case 1: // 完成-开始 (FS)
                                 // Finish-to-start: work begins on the first working day after the
                                 // predecessor finishes, and the finish is counted forward by
                                 // duration.
-                                task["EarlyStart"] = this.Project.Calendar.GetWorkingDate(succFinish.AddDays(1), true);
+                                task["EarlyStart"] = this.Project.Calendar.GetWorkingDate(predFinish.AddDays(1), true);
                                 task["EarlyFinish"] = this.Project.Calendar.GetFinish((DateTime)task["EarlyStart"], duration);
                                 break;
                             case 2: // 开始-完成 (SF)
-                                task["EarlyFinish"] = this.Project.Calendar.GetWorkingDate(succStart.AddDays(-1), false);
+                                task["EarlyFinish"] = this.Project.Calendar.GetWorkingDate(predStart.AddDays(-1), false);
                                 task["EarlyStart"] = this.Project.Calendar.GetStart((DateTime)task["EarlyFinish"], duration);
                                 break;
                             case 3: // 开始-开始 (SS)
-                                task["EarlyStart"] = succStart;
+                                task["EarlyStart"] = predStart;
                                 task["EarlyFinish"] = this.Project.Calendar.GetFinish((DateTime)task["EarlyStart"], duration);
                                 break;
                         }
@@ -98,41 +96,37 @@ namespace MeltaZa.Data
                     }
                     #endregion
 
-                    #endregion
-
                     #region 反推法
-
-                    #region
 
                     // The late dates come from the previous element, the task's successor in the
                     // schedule. The chain head, a last-finishing task, keeps its own scheduled
                     // dates.
-                    int predecessorTaskIndex = j - 1;
-                    if (0 <= predecessorTaskIndex && predecessorTaskIndex <= k - 1)
+                    int successorTaskIndex = j - 1;
+                    if (0 <= successorTaskIndex && successorTaskIndex <= k - 1)
                     {
-                        Hashtable predecessorTask = (Hashtable)taskChain[predecessorTaskIndex];
-                        predStart = CloneDate(predecessorTask["Start"]);
-                        predFinish = CloneDate(predecessorTask["Finish"]);
+                        Hashtable successorTask = (Hashtable)taskChain[successorTaskIndex];
+                        succStart = CloneDate(successorTask["Start"]);
+                        succFinish = CloneDate(successorTask["Finish"]);
 
-                        predecessorLink = Project.GetPredecessorLink(predecessorTask["UID"].ToString(), task["UID"].ToString());
+                        predecessorLink = Project.GetPredecessorLink(successorTask["UID"].ToString(), task["UID"].ToString());
                         switch (Convert.ToInt32(predecessorLink["Type"].ToString()))
                         {
                             case 0: // 完成-完成 (FF)
-                                task["LateFinish"] = predFinish;
+                                task["LateFinish"] = succFinish;
                                 task["LateStart"] = this.Project.Calendar.GetStart((DateTime)task["LateFinish"], duration);
                                 break;
                             case 1: // 完成-开始 (FS)
                                 // Finish-to-start backwards: the task must finish on the last
                                 // working day before the successor starts.
-                                task["LateFinish"] = this.Project.Calendar.GetWorkingDate(predStart.AddDays(-1), false);
+                                task["LateFinish"] = this.Project.Calendar.GetWorkingDate(succStart.AddDays(-1), false);
                                 task["LateStart"] = this.Project.Calendar.GetStart((DateTime)task["LateFinish"], duration);
                                 break;
                             case 2: // 开始-完成 (SF)
-                                task["LateStart"] = this.Project.Calendar.GetWorkingDate(predFinish.AddDays(1), true);
+                                task["LateStart"] = this.Project.Calendar.GetWorkingDate(succFinish.AddDays(1), true);
                                 task["LateFinish"] = this.Project.Calendar.GetFinish((DateTime)task["LateStart"], duration);
                                 break;
                             case 3: // 开始-开始 (SS)
-                                task["LateStart"] = predStart;
+                                task["LateStart"] = succStart;
                                 task["LateFinish"] = this.Project.Calendar.GetFinish((DateTime)task["LateStart"], duration);
                                 break;
                         }
@@ -142,7 +136,6 @@ namespace MeltaZa.Data
                         task["LateStart"] = task["Start"];
                         task["LateFinish"] = task["Finish"];
                     }
-                    #endregion
                     #endregion
                 }
 
@@ -159,17 +152,17 @@ namespace MeltaZa.Data
                     }
 
                     earlyStart = ((DateTime)task["EarlyStart"]).Ticks;
-                    // Despite its name, this holds LateStart; a task is critical when it has no
-                    // slack, that is, when its early start is on or after its late start.
-                    lateFinish = ((DateTime)task["LateStart"]).Ticks;
-                    if (earlyStart >= lateFinish)
+                    // A task is critical when it has no slack, that is, when its early start is
+                    // on or after its late start.
+                    lateStart = ((DateTime)task["LateStart"]).Ticks;
+                    if (earlyStart >= lateStart)
                     {
                         task["Critical"] = 1;
                     }
 
-                    int predecessorTaskIndex = j - 1;
+                    int successorTaskIndex = j - 1;
                     // Index 0 is always a last-finishing task, so it is always marked critical.
-                    if (0 > predecessorTaskIndex || predecessorTaskIndex > k - 1)
+                    if (0 > successorTaskIndex || successorTaskIndex > k - 1)
                     {
                         task["Critical"] = 1;
                     }

@@ -121,9 +121,9 @@ namespace MeltaZa.Data
         public void OrderTaskByStart(Hashtable task, DateTime StartDate)
         {
             // Remembers whether this call owns the successor-list setup. Only the outermost call
-            // (flag false) rolls up at the end, and clears the lists however it ends, even by an
+            // (isDefinedSuccessorTasks false) rolls up at the end, and clears the lists however it ends, even by an
             // early return or an exception. Nested calls leave the lists in place.
-            bool flag = IsSuccessorTasksCreated;
+            bool isDefinedSuccessorTasks = IsSuccessorTasksCreated;
             try
             {
                 if (!IsSuccessorTasksCreated)
@@ -182,14 +182,14 @@ namespace MeltaZa.Data
                     SyncChildrenTasksByStart(task);
                 }
 
-                if (!flag)
+                if (!isDefinedSuccessorTasks)
                 {
                     SyncSummarys();
                 }
             }
             finally
             {
-                if (!flag)
+                if (!isDefinedSuccessorTasks)
                 {
                     ClearSuccessorTasks();
                 }
@@ -230,14 +230,14 @@ namespace MeltaZa.Data
                         string uid = Link["PredecessorUID"].ToString();
                         // Links to UIDs that no longer resolve are skipped. Such a predecessor
                         // gets no successor entry.
-                        Hashtable root = Project.GetTaskByUID(uid);
-                        if (root != null)
+                        Hashtable predecessor = Project.GetTaskByUID(uid);
+                        if (predecessor != null)
                         {
-                            ArrayList SuccessorTasks = (ArrayList)root["SuccessorTasks"];
+                            ArrayList SuccessorTasks = (ArrayList)predecessor["SuccessorTasks"];
                             if (SuccessorTasks == null)
                             {
                                 SuccessorTasks = new ArrayList();
-                                root["SuccessorTasks"] = SuccessorTasks;
+                                predecessor["SuccessorTasks"] = SuccessorTasks;
                             }
                             // A task linked twice to the same predecessor is added twice and so is
                             // re-ordered twice. The __orderTime check makes the second visit

@@ -109,10 +109,10 @@ namespace MeltaZa.Data
                     {
                         // MinValue means no usable predecessor date yet, so the given start date is
                         // kept.
-                        DateTime date2 = GetLastStartDateByPredecessorLink(task);
-                        if (date2 != DateTime.MinValue)
+                        DateTime predecessorDate = GetLastStartDateByPredecessorLink(task);
+                        if (predecessorDate != DateTime.MinValue)
                         {
-                            startDate = date2;
+                            startDate = predecessorDate;
                         }
                     }
 
@@ -336,17 +336,17 @@ namespace MeltaZa.Data
                 if (children != null && children.Count > 0)
                 {
                     Hashtable dates = OrderSummarys(children);
-                    DateTime Start2 = (DateTime)dates["Start"];
-                    DateTime Finish2 = (DateTime)dates["Finish"];
+                    DateTime ChildStart = (DateTime)dates["Start"];
+                    DateTime ChildFinish = (DateTime)dates["Finish"];
 
                     // 父摘要任务日期允许变化
                     if (task["FixedDate"].ToString() != "1")
                     {
-                        if (Start2 != DateTime.MinValue && Finish2 != DateTime.MaxValue)
+                        if (ChildStart != DateTime.MinValue && ChildFinish != DateTime.MaxValue)
                         {
-                            task["Start"] = Start2;
-                            task["Finish"] = Finish2;
-                            task["Duration"] = Project.Calendar.GetWorkingDays(Start2, Finish2);
+                            task["Start"] = ChildStart;
+                            task["Finish"] = ChildFinish;
+                            task["Duration"] = Project.Calendar.GetWorkingDays(ChildStart, ChildFinish);
                         }
                     }
 
@@ -490,28 +490,28 @@ namespace MeltaZa.Data
             // 限制 父级任务时间
 
             Hashtable limit = GetSummaryLimitDate(task);
-            DateTime Start2 = (DateTime)limit["Start"];
-            DateTime Finish2 = (DateTime)limit["Finish"];
+            DateTime LimitStart = (DateTime)limit["Start"];
+            DateTime LimitFinish = (DateTime)limit["Finish"];
 
 
-            if (Start.Ticks < Start2.Ticks)
+            if (Start.Ticks < LimitStart.Ticks)
             {
-                Start = Start2;
+                Start = LimitStart;
                 Finish = this.Project.Calendar.GetFinish(Start, Duration);
             }
             // When clipped at the end, the task is moved back so it ends at the limit. It is
             // shortened only if it would then start before the limit start.
-            if (Finish.Ticks > Finish2.Ticks)
+            if (Finish.Ticks > LimitFinish.Ticks)
             {
-                Finish = Finish2;
+                Finish = LimitFinish;
 
                 // 尽量保证往后排期, 不要在前面空了一截..
                 Start = this.Project.Calendar.GetStart(Finish, Duration);
-                if (Start.Ticks < Start2.Ticks)
+                if (Start.Ticks < LimitStart.Ticks)
                 {
-                    Duration = this.Project.Calendar.GetWorkingDays(Start2, Finish);
+                    Duration = this.Project.Calendar.GetWorkingDays(LimitStart, Finish);
                     task["Duration"] = Duration;
-                    Start = Start2;
+                    Start = LimitStart;
                 }
             }
 

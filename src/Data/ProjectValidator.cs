@@ -13,7 +13,7 @@ namespace MeltaZa.Data
 		private Project Project;
 		private DateTime ProjectStartDate;
 
-        private Hashtable ValidedTasks = new Hashtable();
+        private Hashtable ValidatedTasks = new Hashtable();
 
 		public ProjectValidator(Project project)
 		{
@@ -30,13 +30,13 @@ namespace MeltaZa.Data
 		}
 
 		protected void ValidTasks(ArrayList tasks){
-            this.ValidedTasks = new Hashtable();
+            this.ValidatedTasks = new Hashtable();
 
             // A copy is walked, so changes made during validation cannot break the foreach.
             tasks = (ArrayList)tasks.Clone();
 
 			foreach(Hashtable task in tasks){
-               // Each top-level walk gets its own chain; ValidedTasks keeps a task from being
+               // Each top-level walk gets its own chain; ValidatedTasks keeps a task from being
                // checked twice across walks.
                Hashtable links = new Hashtable();
                this.ValidTask(task, links);
@@ -49,13 +49,13 @@ namespace MeltaZa.Data
 
             // A task already checked is skipped, even when it is reached again through another
             // path, but only after the chain check above, so a loop through it is still found.
-            if (this.ValidedTasks[task["UID"].ToString()] != null) return;
+            if (this.ValidatedTasks[task["UID"].ToString()] != null) return;
                     linkChains[taskUID] = task;
 
 
                 // The task is marked before its parents and predecessors are visited, so a later
                 // walk that reaches it stops here.
-                this.ValidedTasks[task["UID"].ToString()] = task;
+                this.ValidatedTasks[task["UID"].ToString()] = task;
 
 		 
 

@@ -132,14 +132,14 @@ namespace MeltaZa.Utils {
 					}
 					if (ocChildNode.Name == "Values") {
 						ArrayList ValueArray = new ArrayList();
-						XmlNodeList masks = ocChildNode.ChildNodes;
-						foreach (XmlNode MaskNode in masks) {
-							Hashtable mask = new Hashtable();
-							XmlNodeList maskPropsNode = MaskNode.ChildNodes;
-							foreach (XmlNode maskPropNode in maskPropsNode) {
-								mask[maskPropNode.Name] = maskPropNode.InnerText; 
+						XmlNodeList values = ocChildNode.ChildNodes;
+						foreach (XmlNode ValueNode in values) {
+							Hashtable value = new Hashtable();
+							XmlNodeList valuePropsNode = ValueNode.ChildNodes;
+							foreach (XmlNode valuePropNode in valuePropsNode) {
+								value[valuePropNode.Name] = valuePropNode.InnerText; 
 							}
-							ValueArray.Add(mask);
+							ValueArray.Add(value);
 						}
 						item["Values"] = ValueArray;
 					}
