@@ -484,7 +484,7 @@ namespace MeltaZa.Data
             ArrayList Tasks = GetTaskTree();
             TaskRoot[NodesField] = Tasks;
             SyncTaskNodes(Tasks, 1, "", RootUID);
-            TaskList = Utils.Tree.ToList(Tasks, "-1", NodesField, "UID", "ParentTaskUID");
+            TaskList = Utils.Tree.ToList(Tasks, RootUID, NodesField, "UID", "ParentTaskUID");
             MarkHashedTasks(TaskList);
             for (int i = 0, k = TaskList.Count; i < k; i++)
             {
